@@ -112,8 +112,8 @@ namespace Autodesk.ProcessPower.Common
 
                 // save to requested path
                 var im = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open( stream, true );
-                im.SaveAs( filePath );
-                im.Close();
+                DocumentFormat.OpenXml.Packaging.CloneableExtensions.Clone( im, filePath ).Dispose();
+                im.Dispose();
             }
 
         }
