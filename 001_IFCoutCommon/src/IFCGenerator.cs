@@ -531,10 +531,10 @@ namespace IFCoutCommon
             IfcDirection zdir = new IfcDirection(_db, Prec(zaxis.x), Prec(zaxis.y), Prec(zaxis.z));
             IfcDirection xDir = new IfcDirection(_db, Prec(xaxis.x), Prec(xaxis.y), Prec(xaxis.z));
 
-            IfcCartesianPoint pt = null;
-            GetPointFromList(ref pt, new PointXYZ(Prec(pt1.x), Prec(pt1.y), Prec(pt1.z)));
+            IfcCartesianPoint cpt = null;
+            GetPointFromList(ref cpt, new PointXYZ(Prec(pt1.x), Prec(pt1.y), Prec(pt1.z)));
 
-            IfcAxis2Placement3D pl = new IfcAxis2Placement3D(pt, zdir, xDir);
+            IfcAxis2Placement3D pl = new IfcAxis2Placement3D(cpt, zdir, xDir);
 
             IfcAxis1Placement Origin = new IfcAxis1Placement(new IfcDirection(_db, 1, 0, 0));
             IfcPolyline pline = new IfcPolyline(pts);
@@ -843,8 +843,8 @@ namespace IFCoutCommon
                 GetPointFromList(ref ifcRingCenter, new PointXYZ(ellipse.Center.x, ellipse.Center.y, ellipse.Center.z));
 
 
-                IfcAxis2Placement3D loc = new IfcAxis2Placement3D(ifcRingCenter, new IfcDirection(_db, majo.x, majo.y, majo.z),
-                     new IfcDirection(_db, mino.x, mino.y, mino.z));
+                IfcAxis2Placement3D loc = new IfcAxis2Placement3D(ifcRingCenter, new IfcDirection(_db, ellipse.Normal.x, ellipse.Normal.y, ellipse.Normal.z),
+                     new IfcDirection(_db, majo.x, majo.y, majo.z));
                 c1 = new IfcEllipse(loc, ellipse.MajorRadius, ellipse.MinorRadius);
             }
         }

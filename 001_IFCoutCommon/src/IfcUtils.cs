@@ -827,7 +827,7 @@ namespace IFCoutCommon
                                 foreach (var cl in ce.Lines)
                                 {
                                     IfcPolyline ifcPolyLine = null;
-                                    SetLine(ref ifcPolyLine, cv);
+                                    SetLine(ref ifcPolyLine, cl);
                                     if (ifcPolyLine != null)
                                     {
                                         curveList.Add(ifcPolyLine);
@@ -839,7 +839,7 @@ namespace IFCoutCommon
                                 foreach (var pArc in Arcs)
                                 {
                                     IfcTrimmedCurve pCurve = null;
-                                    SetArc(ref pCurve, cv);
+                                    SetArc(ref pCurve, pArc);
 
                                     if (pCurve != null)
                                     {

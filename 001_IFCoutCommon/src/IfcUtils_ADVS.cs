@@ -1376,9 +1376,9 @@ namespace IFCoutCommon
             {
                 try
                 {
-                    List<List<PointXYZ>> polypts = new List<List<PointXYZ>>();
                     foreach (List<IFCFlatPlane> cols in brepSimpleClone._Multiplanes)
                     {
+                        List<List<PointXYZ>> polypts = new List<List<PointXYZ>>();
                         foreach (IFCFlatPlane pl in cols)
                         {
                             polypts.Add(pl._points);
