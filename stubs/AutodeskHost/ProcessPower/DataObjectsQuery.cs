@@ -1,0 +1,312 @@
+// Stand-in for the CAD host's API: plant data queries, class rules and localized string tables (Autodesk.ProcessPower.DataObjects).
+// A join's result has every column of both tables as "Table.Column" and, unqualified, the first table's columns then the second's
+// not yet named; Right keeps every row of the second table, Left every row of the first. Rules are plain in-memory objects.
+// String tables: new AppStringTableReader(file) reads the file if present; Save() writes it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Autodesk.ProcessPower.DataObjects
+{
+    public enum JoinType { Inner, Left, Right }
+
+    public sealed class PnPSortItem
+    {
+        public PnPSortItem(string column, ListSortDirection direction)
+        {
+            Column = column;
+            Direction = direction;
+        }
+
+        public string Column { get; }
+        public ListSortDirection Direction { get; }
+    }
+
+    public sealed class PnPTableQuerySpecification
+    {
+        public PnPTableQuerySpecification(string tableName, string filter)
+        {
+            TableName = tableName;
+            Filter = filter;
+        }
+
+        public string TableName { get; }
+        public string Filter { get; }
+    }
+
+    public abstract class PnPJoinQuerySpecification
+    {
+        internal abstract DataTable Run(PnPDatabase db);
+    }
+
+    public sealed class PnPEqualJoinQuerySpecification : PnPJoinQuerySpecification
+    {
+        readonly JoinType type;
+        readonly StringCollection firstColumns, secondColumns;
+        readonly PnPTableQuerySpecification first, second;
+
+        /// <summary>Joins rows of first and second whose firstColumns equal their secondColumns, pair by pair.</summary>
+        public PnPEqualJoinQuerySpecification(JoinType type, StringCollection firstColumns, StringCollection secondColumns,
+            PnPTableQuerySpecification first, PnPTableQuerySpecification second)
+        {
+            this.type = type;
+            this.firstColumns = firstColumns;
+            this.secondColumns = secondColumns;
+            this.first = first;
+            this.second = second;
+        }
+
+        internal override DataTable Run(PnPDatabase db)
+        {
+            var a = db.Tables[first.TableName] ?? throw new ArgumentException("No table " + first.TableName);
+            var b = db.Tables[second.TableName] ?? throw new ArgumentException("No table " + second.TableName);
+            var result = new DataTable { CaseSensitive = true, Locale = CultureInfo.InvariantCulture };
+            var map = new List<(DataColumn to, bool fromFirst, string column)>();
+            foreach (var (t, isFirst) in new[] { (a, true), (b, false) })
+                foreach (DataColumn c in t.dt.Columns)
+                {
+                    map.Add((result.Columns.Add(t.Name + "." + c.ColumnName, c.DataType), isFirst, c.ColumnName));
+                    if (!result.Columns.Contains(c.ColumnName))
+                        map.Add((result.Columns.Add(c.ColumnName, c.DataType), isFirst, c.ColumnName));
+                }
+
+            var rowsA = a.Select(first.Filter);
+            var rowsB = b.Select(second.Filter);
+            bool Equal(PnPRow x, PnPRow y) => firstColumns.Cast<string>().Zip(secondColumns.Cast<string>(), (p, q) =>
+                !x.IsNull(p) && Convert.ToString(x[p], CultureInfo.InvariantCulture) == Convert.ToString(y[q], CultureInfo.InvariantCulture)).All(e => e);
+            var pairs = type == JoinType.Right
+                ? rowsB.SelectMany(y => rowsA.Where(x => Equal(x, y)).Select(x => (x, y)).DefaultIfEmpty((null, y)))
+                : rowsA.SelectMany(x =>
+                {
+                    var m = rowsB.Where(y => Equal(x, y)).Select(y => (x, y));
+                    return type == JoinType.Left ? m.DefaultIfEmpty((x, null)) : m;
+                });
+            foreach (var (x, y) in pairs)
+                result.Rows.Add(map.Select(m => (m.fromFirst ? x : y)?.dr[m.column] ?? DBNull.Value).ToArray());
+            return result;
+        }
+    }
+
+    public sealed class PnPQueryDefinition
+    {
+        public PnPQueryDefinition(StringCollection columns, PnPJoinQuerySpecification join, string filter, List<PnPSortItem> sort)
+        {
+            Columns = columns;
+            Join = join;
+            Filter = filter;
+            Sort = sort;
+        }
+
+        public StringCollection Columns { get; }
+        public PnPJoinQuerySpecification Join { get; }
+        public string Filter { get; }
+        public List<PnPSortItem> Sort { get; }
+    }
+
+    public sealed class PnPQuery
+    {
+        readonly PnPDatabase db;
+        readonly PnPQueryDefinition definition;
+
+        public PnPQuery(PnPDatabase db, PnPQueryDefinition definition)
+        {
+            this.db = db;
+            this.definition = definition;
+        }
+
+        public PnPQueryResults Execute()
+        {
+            var t = definition.Join.Run(db);
+            foreach (var c in definition.Columns?.Cast<string>() ?? Enumerable.Empty<string>())
+                if (!t.Columns.Contains(c))
+                    throw new ArgumentException("The query has no column " + c);
+            var sort = string.Join(",", (definition.Sort ?? new List<PnPSortItem>()).Select(s =>
+                PnPDatabase.ToSQLIdentifier(s.Column) + (s.Direction == ListSortDirection.Descending ? " DESC" : " ASC")));
+            var table = new PnPTable(t, null);
+            return new PnPQueryResults(t.Select(definition.Filter, sort).Select(r => new PnPRow(r, table)).ToList());
+        }
+    }
+
+    public sealed class PnPQueryResults
+    {
+        List<PnPRow> rows;
+        int index = -1;
+
+        internal PnPQueryResults(List<PnPRow> rows) { this.rows = rows; }
+
+        public PnPRow CurrentRow => index >= 0 && index < rows.Count ? rows[index] : null;
+
+        public bool Next() => ++index < rows.Count;
+
+        public void Close() => rows = new List<PnPRow>();
+    }
+
+    public abstract class PnPOperator { }
+
+    public abstract class PnPOperand : PnPOperator { }
+
+    public sealed class PnPLiteral : PnPOperand
+    {
+        public PnPLiteral(object value) { Value = value; }
+
+        public object Value { get; }
+    }
+
+    public sealed class PnPTableColumn : PnPOperand
+    {
+        public PnPTableColumn(string columnName) { ColumnName = columnName; }
+
+        public string ColumnName { get; }
+    }
+
+    public sealed class PnPObjectProperty : PnPOperand
+    {
+        public const string Styles = "Styles", GraphicalStyle = "GraphicalStyle";
+
+        public PnPObjectProperty(string objectName, string propertyName)
+        {
+            ObjectName = objectName;
+            PropertyName = propertyName;
+        }
+
+        public string ObjectName { get; }
+        public string PropertyName { get; }
+    }
+
+    public sealed class PnPAssignment : PnPOperator
+    {
+        public PnPAssignment(PnPOperand target, PnPOperand source)
+        {
+            Target = target;
+            Source = source;
+        }
+
+        public PnPOperand Target { get; }
+        public PnPOperand Source { get; }
+    }
+
+    public sealed class PnPCase
+    {
+        public PnPCase(string value, PnPOperator action)
+        {
+            Value = value;
+            Action = action;
+        }
+
+        public string Value { get; }
+        public PnPOperator Action { get; }
+    }
+
+    public sealed class PnPSwitch : PnPOperator
+    {
+        readonly List<PnPCase> cases = new List<PnPCase>();
+
+        public PnPSwitch(PnPOperand switchOperand, PnPOperator defaultAction)
+        {
+            SwitchOperand = switchOperand;
+            Default = defaultAction;
+        }
+
+        public PnPOperand SwitchOperand { get; }
+        public PnPOperator Default { get; }
+
+        public PnPCase FindCase(string value) => cases.FirstOrDefault(c => c.Value == value);
+
+        public void AddCase(string value, PnPOperator action)
+        {
+            RemoveCase(value);
+            cases.Add(new PnPCase(value, action));
+        }
+
+        public bool RemoveCase(string value) => cases.RemoveAll(c => c.Value == value) > 0;
+    }
+
+    public abstract class PnPRule
+    {
+        protected PnPRule(string name) { Name = name; }
+
+        public string Name { get; }
+    }
+
+    public sealed class PnPClassRule : PnPRule
+    {
+        public PnPClassRule(string name, string classname) : base(name) { Classname = classname; }
+
+        public string Classname { get; }
+        public PnPOperator Operator { get; set; }
+    }
+
+    public sealed class PnPRuleCollection : IEnumerable<PnPRule>
+    {
+        readonly Dictionary<string, PnPRule> rules = new Dictionary<string, PnPRule>(StringComparer.OrdinalIgnoreCase);
+
+        public PnPRule this[string name] => rules.TryGetValue(name, out var r) ? r : null;
+
+        public bool Contains(string name) => rules.ContainsKey(name);
+
+        public bool Remove(string name) => rules.Remove(name);
+
+        public void Add(PnPRule rule) => rules.Add(rule.Name, rule);
+
+        public IEnumerator<PnPRule> GetEnumerator() => rules.Values.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public sealed class PnPRuleManager
+    {
+        /// <summary>Rules to run again when the column they switch on changes.</summary>
+        public List<PnPClassRule> SelfTriggers { get; } = new List<PnPClassRule>();
+
+        public void AddSelfTrigger(PnPClassRule rule)
+        {
+            if (!SelfTriggers.Contains(rule))
+                SelfTriggers.Add(rule);
+        }
+    }
+
+    public sealed class AppStringTableReader
+    {
+        public enum StringTableType
+        {
+            PnID, Piping, PnIdUserStringTable, PnIdPicklistNames, PnIdPicklistValues, PnIdPicklistDescriptions,
+            PipingPicklistNames, PipingPicklistValues, PipingPicklistDescriptions, PicklistNames, PicklistValues, PicklistDescriptions
+        }
+
+        readonly Dictionary<(StringTableType, string, string), string> strings = new Dictionary<(StringTableType, string, string), string>();
+
+        public AppStringTableReader(string fileName)
+        {
+            FileName = fileName;
+            if (File.Exists(fileName))
+                foreach (var e in XElement.Load(fileName).Elements("String"))
+                    strings[((StringTableType)Enum.Parse(typeof(StringTableType), (string)e.Attribute("Table")), (string)e.Attribute("Key"), (string)e.Attribute("Value"))] = (string)e.Attribute("Text");
+        }
+
+        public string FileName { get; }
+
+        /// <summary>The table- or list-level entry of key.</summary>
+        public bool FindLocalizedString(StringTableType table, string key, ref string localized) => FindLocalizedString(table, key, null, ref localized);
+
+        /// <summary>The entry of value within key (a null value: the key's own entry).</summary>
+        public bool FindLocalizedString(StringTableType table, string key, string value, ref string localized)
+        {
+            if (!strings.TryGetValue((table, key, value), out var s))
+                return false;
+            localized = s;
+            return true;
+        }
+
+        public void SetLocalizedString(StringTableType table, string key, string value, string localized) => strings[(table, key, value)] = localized;
+
+        public void Save() => new XElement("StringTables", strings.Select(p => new XElement("String", new XAttribute("Table", p.Key.Item1),
+            new XAttribute("Key", p.Key.Item2 ?? ""), p.Key.Item3 == null ? null : new XAttribute("Value", p.Key.Item3), new XAttribute("Text", p.Value ?? "")))).Save(FileName);
+    }
+}
