@@ -281,7 +281,7 @@ namespace Autodesk.ProcessPower.DataObjects
 
         public bool SetTableAttribute(string attributeName, string value) => Set(dt.ExtendedProperties, attributeName, value);
 
-        static bool Set(PropertyCollection p, string key, string value)
+        internal static bool Set(PropertyCollection p, string key, string value)
         {
             if (p == null)
                 return false;
@@ -328,7 +328,7 @@ namespace Autodesk.ProcessPower.DataObjects
         /// <summary>Gives the column (here and in derived tables) a new type, converting the values it can, and a new expression.</summary>
         internal void Retype(string name, Type type, string expression)
         {
-            Owner(name).ExtendedProperties[PnPDatabase.ExpressionKey] = expression ?? "";
+            new PnPColumn(Owner(name)).Expression = expression;
             var old = dt.Columns[name];
             if (old.DataType != type)
             {
@@ -388,7 +388,7 @@ namespace Autodesk.ProcessPower.DataObjects
                 if (dc == null)
                     expression = value;
                 else
-                    dc.ExtendedProperties[PnPDatabase.ExpressionKey] = value ?? "";
+                    PnPTable.Set(dc.ExtendedProperties, PnPDatabase.ExpressionKey, string.IsNullOrEmpty(value) ? null : value);
             }
         }
 
