@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's API: the session and its open documents (Autodesk.AutoCAD.ApplicationServices), without a display.
-// A caller opens drawings with Application.DocumentManager.Open(file[, forReadOnly]) or Add(template); the last one opened or added is
+// A caller opens drawings with Application.DocumentManager.Open(file[, forReadOnly]), Open(name, database) or Add(template); the last one is
 // MdiActiveDocument (settable); Document.CloseAndDiscard() closes one. Of the command strings only QSAVE does something (it saves).
 using System;
 using System.Collections;
@@ -35,6 +35,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
             db.ReadDwgFile(fileName, FileShare.ReadWrite, true, null);
             return Activate(new Document(fileName, db, forReadOnly));
         }
+
+        /// <summary>A document showing a drawing already in memory, under the file name given.</summary>
+        public Document Open(string fileName, Database database) => Activate(new Document(fileName, database, false));
 
         /// <summary>A new unsaved drawing (named "DrawingN.dwg", no folder) from the template file, or an empty one.</summary>
         public Document Add(string templateFileName)

@@ -1,20 +1,12 @@
 // Stand-in for the CAD host's API: the plant session (Autodesk.ProcessPower.PlantInstance). Compiled into part 003 (it needs PlantProject):
 // the host (a test or the example) sets CurrentProject after loading a plant project.
-using System;
-using System.Linq;
-
 namespace Autodesk.ProcessPower.PlantInstance
 {
     public static class PlantApplication
     {
         public static ProjectManager.PlantProject CurrentProject { get; set; }
 
-        /// <summary>The current project's part of that name (ignoring case), null when none.</summary>
-        public static ProjectManager.Project ProjectPart(string name)
-        {
-            var project = CurrentProject;
-            return project == null || string.IsNullOrEmpty(name) ? null
-                : project.ProjectParts.FirstOrDefault(p => string.Equals(project.ProjectPartName(p), name, StringComparison.OrdinalIgnoreCase));
-        }
+        /// <summary>The current project's part of that name, null when none.</summary>
+        public static ProjectManager.Project ProjectPart(string name) => CurrentProject?.ProjectPart(name);
     }
 }

@@ -4,6 +4,7 @@
 // (nothing is written while Mode is eReadOnly). Row ids (PnPID) are unique in the database and given, with a new PnPGuid, by NewRow.
 // A table has its own columns plus those of its base table; column and table attributes are kept per column/table (names starting
 // with "PnP" are reserved). Filters are DataTable.Select expressions, so ToSQLIdentifier gives [name] and ToSQLLiteral a quoted literal.
+// The class rules (Rules, RuleManager) are saved in the file too, when the file is written.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace Autodesk.ProcessPower.DataObjects
 {
@@ -22,7 +24,7 @@ namespace Autodesk.ProcessPower.DataObjects
     public sealed class PnPDatabase
     {
         public const string PnPID = "PnPID", PnPBase = "PnPBase", DisplayNameAttribute = "DISPLAYNAME";
-        internal const string GuidColumn = "PnPGuid", BaseKey = "PnPBaseTable", ExpressionKey = "PnPExpression";
+        internal const string GuidColumn = "PnPGuid", BaseKey = "PnPBaseTable", ExpressionKey = "PnPExpression", RulesKey = "PnPRules";
         internal readonly DataSet ds;
         readonly Dictionary<DataTable, PnPTable> tables = new Dictionary<DataTable, PnPTable>();
         int lastId;
@@ -33,6 +35,15 @@ namespace Autodesk.ProcessPower.DataObjects
             FileName = fileName;
             ds.CaseSensitive = true;
             lastId = ds.Tables.Cast<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>()).Select(PnPRow.Id).DefaultIfEmpty().Max();
+            RuleManager = new PnPRuleManager(Rules);
+            if (ds.ExtendedProperties[RulesKey] is string rules)
+                foreach (var e in XElement.Parse(rules).Elements())
+                {
+                    var rule = (PnPClassRule)RuleXml.Read(e);
+                    Rules.Add(rule);
+                    if ((bool?)e.Attribute("SelfTrigger") == true)
+                        RuleManager.AddSelfTrigger(rule);
+                }
         }
 
         public static PnPDatabase Open(string fileName)
@@ -58,6 +69,8 @@ namespace Autodesk.ProcessPower.DataObjects
         public string FileName { get; }
         public PnPDatabaseMode Mode { get; set; } = PnPDatabaseMode.eReadWrite;
         public PnPTableCollection Tables => new PnPTableCollection(this);
+        public PnPRuleCollection Rules { get; } = new PnPRuleCollection();
+        public PnPRuleManager RuleManager { get; }
 
         internal int NextId() => ++lastId;
 
@@ -142,6 +155,16 @@ namespace Autodesk.ProcessPower.DataObjects
 
         void Save()
         {
+            var rules = new XElement("Rules");
+            foreach (var r in Rules)
+            {
+                var e = RuleXml.Write(r);
+                if (RuleManager.SelfTriggers.Contains(r))
+                    e?.Add(new XAttribute("SelfTrigger", true));
+                rules.Add(e);
+            }
+
+            ds.ExtendedProperties[RulesKey] = rules.ToString(SaveOptions.DisableFormatting);
             var copy = ds.Copy();
             copy.RejectChanges();
             copy.WriteXml(FileName, XmlWriteMode.WriteSchema);

@@ -1,6 +1,7 @@
 // Stand-in for the CAD host's API: plant data queries, class rules and localized string tables (Autodesk.ProcessPower.DataObjects).
 // A join's result has every column of both tables as "Table.Column" and, unqualified, the first table's columns then the second's
-// not yet named; Right keeps every row of the second table, Left every row of the first. Rules are plain in-memory objects.
+// not yet named; Right keeps every row of the second table, Left every row of the first. A database's Rules (and the rules its
+// RuleManager triggers) are saved with it.
 // String tables: new AppStringTableReader(file) reads the file if present; Save() writes it.
 using System;
 using System.Collections;
@@ -206,7 +207,7 @@ namespace Autodesk.ProcessPower.DataObjects
 
     public sealed class PnPSwitch : PnPOperator
     {
-        readonly List<PnPCase> cases = new List<PnPCase>();
+        internal readonly List<PnPCase> cases = new List<PnPCase>();
 
         public PnPSwitch(PnPOperand switchOperand, PnPOperator defaultAction)
         {
@@ -262,6 +263,10 @@ namespace Autodesk.ProcessPower.DataObjects
 
     public sealed class PnPRuleManager
     {
+        public PnPRuleManager(PnPRuleCollection rules) { Rules = rules; }
+
+        public PnPRuleCollection Rules { get; }
+
         /// <summary>Rules to run again when the column they switch on changes.</summary>
         public List<PnPClassRule> SelfTriggers { get; } = new List<PnPClassRule>();
 
@@ -272,12 +277,61 @@ namespace Autodesk.ProcessPower.DataObjects
         }
     }
 
+    static class RuleXml
+    {
+        internal static XElement Write(object o)
+        {
+            switch (o)
+            {
+                case PnPClassRule r:
+                    return new XElement("Rule", new XAttribute("Name", r.Name), new XAttribute("Class", r.Classname), Write(r.Operator));
+                case PnPSwitch s:
+                    return new XElement("Switch", Write(s.SwitchOperand), new XElement("Default", Write(s.Default)),
+                        s.cases.Select(c => new XElement("Case", new XAttribute("Value", c.Value), Write(c.Action))));
+                case PnPAssignment a:
+                    return new XElement("Assign", Write(a.Target), Write(a.Source));
+                case PnPTableColumn c:
+                    return new XElement("Column", new XAttribute("Name", c.ColumnName));
+                case PnPObjectProperty p:
+                    return new XElement("Property", new XAttribute("Object", p.ObjectName), new XAttribute("Name", p.PropertyName));
+                case PnPLiteral l:
+                    return new XElement("Literal", Convert.ToString(l.Value, CultureInfo.InvariantCulture));
+                default:
+                    return null;
+            }
+        }
+
+        internal static object Read(XElement e)
+        {
+            var items = e?.Elements().Select(Read).ToList();
+            switch (e?.Name.LocalName)
+            {
+                case "Rule":
+                    return new PnPClassRule((string)e.Attribute("Name"), (string)e.Attribute("Class")) { Operator = (PnPOperator)items.FirstOrDefault() };
+                case "Switch":
+                    var s = new PnPSwitch((PnPOperand)items[0], (PnPOperator)Read(e.Element("Default").Elements().FirstOrDefault()));
+                    foreach (var c in e.Elements("Case"))
+                        s.AddCase((string)c.Attribute("Value"), (PnPOperator)Read(c.Elements().FirstOrDefault()));
+                    return s;
+                case "Assign":
+                    return new PnPAssignment((PnPOperand)items[0], (PnPOperand)items[1]);
+                case "Column":
+                    return new PnPTableColumn((string)e.Attribute("Name"));
+                case "Property":
+                    return new PnPObjectProperty((string)e.Attribute("Object"), (string)e.Attribute("Name"));
+                case "Literal":
+                    return new PnPLiteral(e.Value);
+                default:
+                    return null;
+            }
+        }
+    }
+
     public sealed class AppStringTableReader
     {
         public enum StringTableType
         {
-            PnID, Piping, PnIdUserStringTable, PnIdPicklistNames, PnIdPicklistValues, PnIdPicklistDescriptions,
-            PipingPicklistNames, PipingPicklistValues, PipingPicklistDescriptions, PicklistNames, PicklistValues, PicklistDescriptions
+            PnID, Piping, PnIdUserStringTable, PicklistName, PicklistValue, PicklistDescription
         }
 
         readonly Dictionary<(StringTableType, string, string), string> strings = new Dictionary<(StringTableType, string, string), string>();
