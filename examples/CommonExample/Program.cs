@@ -56,6 +56,9 @@ class Program
             return 1;
         }
 
+        foreach ( string file in args.Take( 2 ) )
+            Directory.CreateDirectory( Path.GetDirectoryName( Path.GetFullPath( file ) ) );
+
         var writer = new CsvFileWriter( args[0], false );
         writer.Open();
         writer.WriteProperties( Strings( "Tag", "Service" ) );
