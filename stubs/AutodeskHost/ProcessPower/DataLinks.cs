@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's API: a project part's data-links manager (Autodesk.ProcessPower.DataLinks), its drawing registry and links.
-// new DataLinksManager(pnpDatabase) (or DataLinksManager.Open(dataCacheFile)) adds what is missing of the tables it keeps (derived from PnPBase, all columns text unless noted):
+// new DataLinksManager(pnpDatabase) (or DataLinksManager.Open/Create(dataCacheFile)) adds what is missing of the tables it keeps (derived from PnPBase, all columns text unless noted):
 //   PnPDrawings: PnPDrawingGuid (the drawing's FingerprintGuid), PnPParentGuid, PnPType (DWG, FOLDER, MISC, SPEC), Dwg Name, Path,
 //     PnPRelativePath, PnPUnc, Title, PnPPromptForTemplate, PnPTemplateFile, PnPTemplateFileRelative, PnPTemplateFileUnc,
 //     PnPSaveStamp (the save-timestamp guid the drawing had when last saved while enlisted, or when added);
@@ -65,6 +65,13 @@ namespace Autodesk.ProcessPower.DataLinks
 
         /// <summary>The manager over the data-cache file, which is created when absent.</summary>
         public static DataLinksManager Open(string dataCacheFile) => new DataLinksManager(PnPDatabase.Open(dataCacheFile));
+
+        /// <summary>The manager over a new, empty data-cache file (an existing one is replaced).</summary>
+        public static DataLinksManager Create(string dataCacheFile)
+        {
+            File.Delete(dataCacheFile);
+            return Open(dataCacheFile);
+        }
 
         static (string, Type)[] Text(params string[] names) => names.Select(n => (n, typeof(string))).ToArray();
 
