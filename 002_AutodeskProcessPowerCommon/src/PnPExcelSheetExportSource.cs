@@ -62,6 +62,7 @@ namespace Autodesk.ProcessPower.Common
             m_sheetName = sheetName;
             m_propertyNames = properties;
             m_dataTable = dt;
+            m_counter = -1;
             m_rows = new List<List<string>>();
 
             if (dt != null)

@@ -14,12 +14,8 @@ using Autodesk.ProcessPower.Common;
 /// </summary>
 class Program
 {
-    // PnPExcelSheetExportSource leaves its row counter at 0, so Next would skip the first row.
-    class Source : PnPExcelSheetExportSource
-    {
-        public Source( string sheet, DataTable dt )
-            : base( sheet, dt.Columns.Cast<DataColumn>().Select( c => c.ColumnName ).ToList(), dt ) { m_counter = -1; }
-    }
+    static PnPExcelSheetExportSource ListSource( string sheet, DataTable dt, DataTable sheetTable ) =>
+        new PnPExcelSheetExportSource( sheet, dt.Columns.Cast<DataColumn>().Select( c => c.ColumnName ).ToList(), dt ) { DataTable = sheetTable };
 
     static StringCollection Strings( params string[] values )
     {
@@ -72,7 +68,7 @@ class Program
         DataTable lines = Table( "Lines", new[] { "Number", "Spec" },
             new object[] { "L-1", "CS150" }, new object[] { "L-2", "SS300" } );
         // Sources are used up by an export, so each export gets its own: the DataTable sheet and the row list sheet.
-        Func<ArrayList> sources = () => new ArrayList { new Source( "Pumps", pumps ) { DataTable = pumps }, new Source( "Lines", lines ) };
+        Func<ArrayList> sources = () => new ArrayList { ListSource( "Pumps", pumps, pumps ), ListSource( "Lines", lines, null ) };
 
         new PnPExportManager( new PnPMap(), new PnPExcelMultiSheetExportTarget( args[1] ), sources() ).Export( true );
         string workbook = Path.ChangeExtension( args[1], ".xlsx" );

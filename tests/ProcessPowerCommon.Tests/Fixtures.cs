@@ -44,8 +44,7 @@ class Source : PnPExcelSheetExportSource
 {
     public string ReadOnlyCol;
 
-    // Next expects a counter before the first row (-1); the base leaves it at 0 and would skip row 0.
-    public Source( string sheet, List<string> props, DataTable dt ) : base( sheet, props, dt ) { m_counter = -1; }
+    public Source( string sheet, List<string> props, DataTable dt ) : base( sheet, props, dt ) { }
 
     public override bool IsReadOnly( string colname ) => colname == ReadOnlyCol;
 }
