@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's API: plant data queries, class rules and localized string tables (Autodesk.ProcessPower.DataObjects).
-// A join's result has every column of both tables as "Table.Column" and, unqualified, the first table's columns then the second's
-// not yet named; Right keeps every row of the second table, Left every row of the first. A database's Rules (and the rules its
+// A join's result has every column of both tables as "Table.Column" and, unqualified, the right (first given) table's columns then the
+// left's not yet named; Right keeps every row of the right table, Left every row of the left one. A database's Rules (and the rules its
 // RuleManager triggers) are saved with it.
 // String tables: new AppStringTableReader(file) reads the file if present; Save() writes it.
 using System;
@@ -50,47 +50,47 @@ namespace Autodesk.ProcessPower.DataObjects
     public sealed class PnPEqualJoinQuerySpecification : PnPJoinQuerySpecification
     {
         readonly JoinType type;
-        readonly StringCollection firstColumns, secondColumns;
-        readonly PnPTableQuerySpecification first, second;
+        readonly StringCollection rightColumns, leftColumns;
+        readonly PnPTableQuerySpecification right, left;
 
-        /// <summary>Joins rows of first and second whose firstColumns equal their secondColumns, pair by pair.</summary>
-        public PnPEqualJoinQuerySpecification(JoinType type, StringCollection firstColumns, StringCollection secondColumns,
-            PnPTableQuerySpecification first, PnPTableQuerySpecification second)
+        /// <summary>Joins rows of right and left whose rightColumns equal their leftColumns, pair by pair.</summary>
+        public PnPEqualJoinQuerySpecification(JoinType type, StringCollection rightColumns, StringCollection leftColumns,
+            PnPTableQuerySpecification right, PnPTableQuerySpecification left)
         {
             this.type = type;
-            this.firstColumns = firstColumns;
-            this.secondColumns = secondColumns;
-            this.first = first;
-            this.second = second;
+            this.rightColumns = rightColumns;
+            this.leftColumns = leftColumns;
+            this.right = right;
+            this.left = left;
         }
 
         internal override DataTable Run(PnPDatabase db)
         {
-            var a = db.Tables[first.TableName] ?? throw new ArgumentException("No table " + first.TableName);
-            var b = db.Tables[second.TableName] ?? throw new ArgumentException("No table " + second.TableName);
+            var a = db.Tables[right.TableName] ?? throw new ArgumentException("No table " + right.TableName);
+            var b = db.Tables[left.TableName] ?? throw new ArgumentException("No table " + left.TableName);
             var result = new DataTable { CaseSensitive = true, Locale = CultureInfo.InvariantCulture };
-            var map = new List<(DataColumn to, bool fromFirst, string column)>();
-            foreach (var (t, isFirst) in new[] { (a, true), (b, false) })
+            var map = new List<(DataColumn to, bool fromRight, string column)>();
+            foreach (var (t, isRight) in new[] { (a, true), (b, false) })
                 foreach (DataColumn c in t.dt.Columns)
                 {
-                    map.Add((result.Columns.Add(t.Name + "." + c.ColumnName, c.DataType), isFirst, c.ColumnName));
+                    map.Add((result.Columns.Add(t.Name + "." + c.ColumnName, c.DataType), isRight, c.ColumnName));
                     if (!result.Columns.Contains(c.ColumnName))
-                        map.Add((result.Columns.Add(c.ColumnName, c.DataType), isFirst, c.ColumnName));
+                        map.Add((result.Columns.Add(c.ColumnName, c.DataType), isRight, c.ColumnName));
                 }
 
-            var rowsA = a.Select(first.Filter);
-            var rowsB = b.Select(second.Filter);
-            bool Equal(PnPRow x, PnPRow y) => firstColumns.Cast<string>().Zip(secondColumns.Cast<string>(), (p, q) =>
+            var rowsA = a.Select(right.Filter);
+            var rowsB = b.Select(left.Filter);
+            bool Equal(PnPRow x, PnPRow y) => rightColumns.Cast<string>().Zip(leftColumns.Cast<string>(), (p, q) =>
                 !x.IsNull(p) && Convert.ToString(x[p], CultureInfo.InvariantCulture) == Convert.ToString(y[q], CultureInfo.InvariantCulture)).All(e => e);
-            var pairs = type == JoinType.Right
+            var pairs = type == JoinType.Left
                 ? rowsB.SelectMany(y => rowsA.Where(x => Equal(x, y)).Select(x => (x, y)).DefaultIfEmpty((null, y)))
                 : rowsA.SelectMany(x =>
                 {
                     var m = rowsB.Where(y => Equal(x, y)).Select(y => (x, y));
-                    return type == JoinType.Left ? m.DefaultIfEmpty((x, null)) : m;
+                    return type == JoinType.Right ? m.DefaultIfEmpty((x, null)) : m;
                 });
             foreach (var (x, y) in pairs)
-                result.Rows.Add(map.Select(m => (m.fromFirst ? x : y)?.dr[m.column] ?? DBNull.Value).ToArray());
+                result.Rows.Add(map.Select(m => (m.fromRight ? x : y)?.dr[m.column] ?? DBNull.Value).ToArray());
             return result;
         }
     }
