@@ -106,12 +106,12 @@ namespace Autodesk.ProcessPower.Common
 
             strFullPath = Path.Combine( strPath, strFileName );
             // Shortens the name one character at a time until the full path fits in 260
-            // characters. It removes the character just before the last four, so a ".xlsx" name
+            // characters. It removes the character just before the last five, so a ".xlsx" name
             // loses the last stem character and keeps ".xlsx". This assumes the name keeps at
-            // least five characters, because Remove throws on a negative index.
+            // least six characters, because Remove throws on a negative index.
             while ( strFullPath.Length > 260 )
             {
-                strFileName = strFileName.Remove( strFileName.Length - 5, 1 );
+                strFileName = strFileName.Remove( strFileName.Length - 6, 1 );
                 strFullPath = Path.Combine( Path.GetDirectoryName( strFullPath ), strFileName );
             }
         }

@@ -53,6 +53,7 @@ public class FileNameTests
         string longName = Path.Combine( dir, new string( 'n', 300 ) + ".xlsx" );
         MakeFileNameValid( ref longName );
         Assert.Equal( 260, longName.Length );
+        Assert.EndsWith( "n.xlsx", longName );
 
         Assert.True( IsFullNameValid( Path.Combine( dir, "a.xlsx" ) ) );
         Assert.False( IsFullNameValid( "" ) );
