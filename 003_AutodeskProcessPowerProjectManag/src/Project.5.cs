@@ -337,7 +337,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 								childConflicts[thisItem.Value] = new ObjectConflict()
 								{
 									Name = thisItem.Value,
-									SourceObject = thisItem,
+									TargetObject = thisItem,
 									Type = ConflictType.Remove,
 									Category = ConflictCategory.PicklistItem
 								};
