@@ -246,7 +246,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                 XmlElement root = CreateElement("Project");
                 AppendChild(root);
                 root.AppendChild(CreateElement("ProjectName")).InnerText = m_OwnerPlantProject?.Name ?? name;
-                root.AppendChild(CreateElement("GeneralSettings"));
+                ((XmlElement)root.AppendChild(CreateElement("GeneralSettings"))).SetAttribute("annotationOffsetDistance", "1");
                 root.AppendChild(CreateElement("ValidationSettings"));
                 root.AppendChild(CreateElement("DrawingAutogen"));
                 root.AppendChild(CreateElement("ProjectFiles")).AppendChild(CreateElement("DataCacheFile")).InnerText = cacheFile;
