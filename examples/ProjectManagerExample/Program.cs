@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Linq;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.ProcessPower.DataObjects.Synchronization;
+using Autodesk.ProcessPower.PlantInstance;
+using Autodesk.ProcessPower.ProjectManager;
+
+/// <summary>
+/// The CAD host's part: creates a plant project under the folder given, saves two drawings into it
+/// (PnId's A.dwg references Piping's B.dwg and a PDF), opens the project through PlantProject's loader,
+/// makes it current and runs the project manager's jobs, printing each result.
+/// </summary>
+static class Program
+{
+    static int Main(string[] args)
+    {
+        if (args.Length != 1)
+        {
+            Console.Error.WriteLine("usage: ProjectManagerExample <folder>");
+            return 2;
+        }
+        string file = Path.Combine(Path.GetFullPath(args[0]), "Demo", "Project.xml");
+        PlantProject made = PlantProject.CreateProject(file, "Demo", "PnId", "Piping", "Misc");
+        string b = SaveDrawing(made.ProjectPart("Piping"), "B.dwg", null);
+        string a = SaveDrawing(made.ProjectPart("PnId"), "A.dwg", db =>
+        {
+            ((BlockTable)db.BlockTableId.GetObject(OpenMode.ForWrite)).Add(new BlockTableRecord { Name = "B", PathName = b, IsFromExternalReference = true, ReferenceCount = 1 });
+            DBDictionary nod = (DBDictionary)db.NamedObjectsDictionaryId.GetObject(OpenMode.ForWrite);
+            string key = UnderlayDefinition.GetDictionaryKey(typeof(PdfDefinition));
+            nod.SetAt(key, new DBDictionary());
+            ((DBDictionary)nod.GetAt(key).GetObject(OpenMode.ForWrite)).SetAt("plan", new PdfDefinition { ActiveFileName = Path.Combine(args[0], "plan.pdf") });
+        });
+
+        PlantProject plant = PlantProject.LoadProject(file);
+        PlantApplication.CurrentProject = plant;
+        Project pnid = PlantApplication.ProjectPart("PnId"), piping = PlantApplication.ProjectPart("Piping");
+        pnid.ErrorOccurred += (s, e) => Console.WriteLine("  error: " + e.Message);
+        Console.WriteLine("Loaded {0} ({1}): parts {2}", plant.Name, plant.FileName, string.Join(", ", plant.ProjectParts.Select(plant.ProjectPartName)));
+
+        pnid.SetReportErrorStateString("line", false);
+        pnid.SetValidationState(ValidationState.eLoadProject, true);
+        Console.WriteLine("Validation: line {0}, circle {1}, load project {2}, report {3}", pnid.GetReportErrorStateString("line"),
+            pnid.GetReportErrorStateString("circle"), pnid.GetValidationState(ValidationState.eLoadProject), pnid.GetValidationState(ValidationState.eReport));
+        pnid.WorkHistoryPromptType = WorkHistoryPromptType.eFileOpen;
+        pnid.AnnotationOffsetDistance = 2;
+        Console.WriteLine("General: work history {0}, annotation offset {1}, drawing autogen {2}", pnid.WorkHistoryPromptType, pnid.AnnotationOffsetDistance, pnid.HasDefinedDrawingAutogenProperties);
+        Project.InteractiveZoomFactor = 0.5f;
+        Console.WriteLine("Zoom factor: {0}", pnid.GetZoomFactor());
+
+        Console.WriteLine("Items of PnId: {0}", string.Join(", ", pnid.ProjectItems.Select(i => i.Name + " (" + i.ItemType + ")")));
+        PnPProjectDrawing dwgA = pnid.GetDwgByName("A");
+        Console.WriteLine("Found by path: {0}; by guid: {1}", pnid.FindProjectFileByPath(a)?.Name, pnid.FindProjectItem(dwgA.Guid)?.Name);
+        Console.WriteLine("Local path of A: {0}", pnid.GetLocalResolvedFilePath(dwgA));
+        foreach (ProjectFileAssociation x in pnid.GetAssociations(dwgA, null))
+            Console.WriteLine("Xref of A: {0} in {1}, attached {2}", x.ReferencedFile.Name, plant.ProjectPartName(x.ReferencedFile.OwnerProject), x.IsXrefAttach);
+        Document doc = Application.DocumentManager.Open(a);
+        Console.WriteLine("Xrefs of open A: {0}", pnid.GetAssociations(dwgA, null).Count);
+        doc.CloseAndDiscard();
+        Console.WriteLine("External references of A: {0}", string.Join(", ", pnid.SelectExternalReferencedFiles(dwgA).Select(t => t.Item1)));
+
+        PnPProjectDrawing dwgB = piping.GetDwgByName("B");
+        Console.WriteLine("B save stamp {0}, out of sync {1}", piping.GetDwgLastWriteTime(dwgB.Guid), piping.IsDrawingOutOfSync(b, null));
+        Database side = new Database(false, true);
+        side.ReadDwgFile(b, FileShare.Read, true, null);
+        side.SaveAs(b, DwgVersion.Current);
+        Console.WriteLine("B saved outside the project: out of sync {0}", piping.IsDrawingOutOfSync(b, null));
+
+        PnPPicklist fluids = pnid.Picklists.Add("Fluids", "Fluid codes", false);
+        fluids.Add("W", "Water");
+        pnid.AddOrReplacePickList(fluids, "Media");
+        pnid.Picklists.Add(new PnPSymbolPicklist("Pump", "PumpType", "PumpDefault"));
+        foreach (PnPPicklist list in pnid.Picklists)
+            Console.WriteLine("Pick list {0} ({1}, {2}): {3}", list.Name, list.DisplayName, list.Type, string.Join(", ", list.Select(i => i.Value + "=" + i.Description)));
+
+        var table = new TableConflict { Name = "Pump", Type = ConflictType.Modify, Category = ConflictCategory.Table };
+        table.ColumnConflicts.Add("Tag", new ColumnConflict { Name = "Tag", Type = ConflictType.Add, Category = ConflictCategory.Table });
+        table.SelectWithChildren();
+        ConflictDisplay shown = table.ToDisplay(true, true, false);
+        Console.WriteLine("Conflicts: {0} / {1}", shown.Value, string.Join(", ", shown.Children.Select(c => c.Value)));
+        Console.WriteLine("{0}, 64-bit process {1}", ProductInfo.GetApplicationTitle("2025"), OS.IsOS64Bits());
+        return 0;
+    }
+
+    static string SaveDrawing(Project part, string name, Action<Database> build)
+    {
+        string path = Path.Combine(part.ProjectDirectory, part.ProjectDwgDirectoryRelative, name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        Database db = new Database(true, true);
+        build?.Invoke(db);
+        db.SaveAs(path, DwgVersion.Current);
+        PnPSyncConflicts conflicts = null;
+        part.DataLinksManager.AddDrawing(db, path, false, false, ref conflicts);
+        return path;
+    }
+}
