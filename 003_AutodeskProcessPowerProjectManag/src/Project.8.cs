@@ -195,10 +195,9 @@ namespace Autodesk.ProcessPower.ProjectManager
         /// <summary>
         /// Local path of a project file (its working copy under document control).
         /// </summary>
-        public string GetResolvedWorkspaceFilePath(PnPProjectFile file, bool bCheckExists)
+        public string GetResolvedWorkspaceFilePath(PnPProjectFile file, bool flag)
         {
-            string path = GetLocalResolvedFilePath(file);
-            return !bCheckExists || File.Exists(path) ? path : string.Empty;
+            return GetLocalResolvedFilePath(file);
         }
 
         public virtual AppStringTableReader.StringTableType GetStringTableTypeForPickListName()

@@ -21,7 +21,7 @@ static class Program
             Console.Error.WriteLine("usage: ProjectManagerExample <folder>");
             return 2;
         }
-        string file = Path.Combine(Path.GetFullPath(args[0]), "Demo", "Project.xml");
+        string dir = Path.GetFullPath(args[0]), file = Path.Combine(dir, "Demo", "Project.xml");
         PlantProject made = PlantProject.CreateProject(file, "Demo", "PnId", "Piping", "Misc");
         string b = SaveDrawing(made.ProjectPart("Piping"), "B.dwg", null);
         string a = SaveDrawing(made.ProjectPart("PnId"), "A.dwg", db =>
@@ -30,7 +30,7 @@ static class Program
             DBDictionary nod = (DBDictionary)db.NamedObjectsDictionaryId.GetObject(OpenMode.ForWrite);
             string key = UnderlayDefinition.GetDictionaryKey(typeof(PdfDefinition));
             nod.SetAt(key, new DBDictionary());
-            ((DBDictionary)nod.GetAt(key).GetObject(OpenMode.ForWrite)).SetAt("plan", new PdfDefinition { ActiveFileName = Path.Combine(args[0], "plan.pdf") });
+            ((DBDictionary)nod.GetAt(key).GetObject(OpenMode.ForWrite)).SetAt("plan", new PdfDefinition { ActiveFileName = Path.Combine(dir, "plan.pdf") });
         });
 
         PlantProject plant = PlantProject.LoadProject(file);
