@@ -57,6 +57,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         internal static string IDS_PROJECT_MERGE_DRAWINGCATEGORY => ResourceManager.GetString( "IDS_PROJECT_MERGE_DRAWINGCATEGORY", Culture );
         internal static string IDS_PROJECT_MERGE_EQUIPMENT => ResourceManager.GetString( "IDS_PROJECT_MERGE_EQUIPMENT", Culture );
         internal static string IDS_PROJECT_MERGE_FAILED => ResourceManager.GetString( "IDS_PROJECT_MERGE_FAILED", Culture );
+        internal static string IDS_PROJECT_MERGE_NOT_MERGED => ResourceManager.GetString( "IDS_PROJECT_MERGE_NOT_MERGED", Culture );
         internal static string IDS_PROJECT_MERGE_FILEFORMAT => ResourceManager.GetString( "IDS_PROJECT_MERGE_FILEFORMAT", Culture );
         internal static string IDS_PROJECT_MERGE_GRAPHICALSTYLE => ResourceManager.GetString( "IDS_PROJECT_MERGE_GRAPHICALSTYLE", Culture );
         internal static string IDS_PROJECT_MERGE_IMPORTEXPORT => ResourceManager.GetString( "IDS_PROJECT_MERGE_IMPORTEXPORT", Culture );

@@ -6,8 +6,6 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 
 using Autodesk.ProcessPower.ProjectManager;
-using Autodesk.ProcessPower.ProjectManager.P3DProject;
-using Autodesk.ProcessPower.PnPObjects;
 using Autodesk.ProcessPower.PnPCommonDbx;
 
 namespace Autodesk.ProcessPower.ProjectManager
