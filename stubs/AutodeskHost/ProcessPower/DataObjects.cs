@@ -466,11 +466,14 @@ namespace Autodesk.ProcessPower.DataObjects
     public sealed class PnPRow
     {
         internal readonly DataRow dr;
+        /// <summary>The values the row had when handed out: a row removed since (callers read a row after removing it) still answers with them.</summary>
+        readonly object[] kept;
 
         internal PnPRow(DataRow dr, PnPTable table)
         {
             this.dr = dr;
             Table = table;
+            kept = dr.HasVersion(DataRowVersion.Default) ? dr.ItemArray : null;
         }
 
         public PnPTable Table { get; }
@@ -478,11 +481,11 @@ namespace Autodesk.ProcessPower.DataObjects
 
         public object this[string columnName]
         {
-            get => dr[columnName];
+            get => dr.HasVersion(DataRowVersion.Default) || kept == null ? dr[columnName] : kept[dr.Table.Columns[columnName].Ordinal];
             set => dr[columnName] = value ?? DBNull.Value;
         }
 
-        public bool IsNull(string columnName) => dr.IsNull(columnName);
+        public bool IsNull(string columnName) => this[columnName] is DBNull;
 
         public bool Delete()
         {
