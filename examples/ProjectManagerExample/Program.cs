@@ -80,6 +80,22 @@ static class Program
         ConflictDisplay shown = table.ToDisplay(true, true, false);
         Console.WriteLine("Conflicts: {0} / {1}", shown.Value, string.Join(", ", shown.Children.Select(c => c.Value)));
         Console.WriteLine("{0}, 64-bit process {1}", ProductInfo.GetApplicationTitle("2025"), OS.IsOS64Bits());
+
+        string d = Path.Combine(pnid.ProjectDwgDirectory, "D.dwg");
+        new Database(true, true).SaveAs(d, DwgVersion.Current);
+        Project.AddOrRemoveDrawingEvent += (s, e) => Console.WriteLine("  drawing {0}: {1}", e.Added ? "added" : "removed", e.FileName);
+        bool isActive = false, existed = false;
+        PnPProjectDrawing dwgD = pnid.AddPnPDrawingFile(d, "", "D", ref isActive, ref existed);
+        Console.WriteLine("Added D: id {0}, relative path {1}", dwgD.Id, dwgD.RelativeFileName);
+        Document docD = Application.DocumentManager.Open(d);
+        Console.WriteLine("D belongs: {0} (part {1}); hint type {2}, version {3} ({4})", PnPProjectUtils.DoesDocumentBelongToCurrentProject(docD, out string partD, out _),
+            partD, PnPProjectUtils.GetDocumentProjectPartType(docD), PnPProjectUtils.GetDwgVersion(d), PnPProjectUtils.GetDrawingVersionString(PnPProjectUtils.GetDwgVersion(d)));
+        docD.CloseAndDiscard();
+        pnid.AuditEvents += (s, e) => Console.WriteLine("  audit {0} {1} {2}", e.ObjectType, e.Name, e.ObjectType == PnPAuditObjectType.eProjectDrawing ? e.DrawingStatus.ToString() : e.State.ToString());
+        pnid.CacheDatabase.AcceptChanges();
+        File.Delete(a);
+        Console.WriteLine("Audit of PnId: {0}", pnid.Audit(false, false));
+        Console.WriteLine("Removed D: {0}; has version {1}", PnPProjectUtils.RemoveDrawing(d), PnPProjectUtils.DoesDrawingHaveVersion(d));
         return 0;
     }
 
