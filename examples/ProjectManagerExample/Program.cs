@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
+using System.Collections.Generic;
+using Autodesk.ProcessPower.DataObjects;
 using Autodesk.ProcessPower.DataObjects.Synchronization;
 using Autodesk.ProcessPower.PlantInstance;
 using Autodesk.ProcessPower.ProjectManager;
@@ -96,7 +98,87 @@ static class Program
         File.Delete(a);
         Console.WriteLine("Audit of PnId: {0}", pnid.Audit(false, false));
         Console.WriteLine("Removed D: {0}; has version {1}", PnPProjectUtils.RemoveDrawing(d), PnPProjectUtils.DoesDrawingHaveVersion(d));
+
+        // A second plant project, the company standard, is compared with this one and merged into it.
+        string stdFile = Path.Combine(dir, "Standard", "Project.xml");
+        PlantProject.CreateProject(stdFile, "Standard", "PnId", "Piping", "Misc");
+        PlantProject std = PlantProject.LoadProject(stdFile);
+        Project stdPnId = std.ProjectPart("PnId");
+        pnid.SetProjectAutogenProperty(new AutogenProperty { Key = "Seq", DisplayName = "Sequence", Increment = 1 });
+        stdPnId.SetProjectAutogenProperty(new AutogenProperty { Key = "Seq", DisplayName = "Sequence", Increment = 10 });
+        pnid.SetTagFormat("PumpTag", "Pump", "P-[Project.AutoGen.Seq]", false);
+        stdPnId.SetTagFormat("PumpTag", "Pump", "P-[Project.AutoGen.Seq]", false);
+        stdPnId.SetTagFormat("ValveTag", "Valve", "V-[Project.AutoGen.Seq]", false);
+        stdPnId.SetProjectVariable("Client", "ACME");
+        stdPnId.Picklists.Add("Fluids", "Fluid codes", false).Add("S", "Steam");
+        stdPnId.AddProjectCategory(new ProjectCategory { Name = "Site", DisplayName = "Site" });
+        stdPnId.AddProjectProperty(new ProjectProperty { Name = "Plot", CategoryName = "Site", DisplayName = "Plot number" });
+        stdPnId.CacheDatabase.Tables.Add(new PnPTable("Valve", stdPnId.CacheDatabase.Tables["PnPBase"], false)).Columns.Add(new PnPColumn("Size", typeof(string), 255));
+        Directory.CreateDirectory(stdPnId.ImportExportSettingsDirectory);
+        File.WriteAllText(Path.Combine(stdPnId.ImportExportSettingsDirectory, "Pumps.map"), "Tag=Tag");
+        stdPnId.ImportExportMaps.AddSettingToProjectXml("Pumps", "Pumps.map");
+        std.ProjectPart("Piping").AddFileFormatEntry(new FileNameFormat { Name = "Area", Type = "Text", Length = 3, Delimiter = "-" });
+
+        ProjectDiffsSet set = new ProjectDiffsSet();
+        foreach (Project part in plant.ProjectParts)
+            new ProjectDiffs(plant.ProjectPartName(part), set) { IgnoreDeleted = true };
+        // The autogen compares come first: every part's tag-format compare reads the PnId part's autogen conflicts.
+        foreach (ProjectDiffs diffs in set.Diffs.Values)
+            plant.ProjectPart(diffs.PartName).CompareAutogenProperties(std.ProjectPart(diffs.PartName), diffs);
+        foreach (ProjectDiffs diffs in set.Diffs.Values)
+        {
+            Project target = plant.ProjectPart(diffs.PartName), source = std.ProjectPart(diffs.PartName);
+            target.CompareTables(source, diffs);
+            target.ComparePicklists(source, diffs);
+            target.CompareFileFormats(source, diffs);
+            target.CompareProjectCategories(source, diffs);
+            target.CompareDrawingCategories(source, diffs);
+            target.CompareProjectVariables(source, diffs);
+            target.CompareTagFormats(source, diffs);
+            target.CompareImportExportSettings(source, diffs);
+            foreach (Conflict c in Conflicts(diffs))
+            {
+                Print(c.ToDisplay(true, false, false), diffs.PartName + ": ");
+                c.SelectWithChildren();
+            }
+        }
+        foreach (ProjectDiffs diffs in set.Diffs.Values)
+        {
+            Project target = plant.ProjectPart(diffs.PartName), source = std.ProjectPart(diffs.PartName);
+            target.MergeTables(source, diffs);
+            target.MergePicklists(source, diffs);
+            target.MergeAutogenProperties(source, diffs);
+            target.MergeFileFormats(source, diffs);
+            target.MergeProjectCategories(source, diffs);
+            target.MergeDrawingCategories(source, diffs);
+            target.MergeProjectVariables(source, diffs);
+            target.MergeTagFormats(source, diffs);
+            target.MergeImportExportSettings(source, diffs);
+            target.CacheDatabase.AcceptChanges();
+            if (diffs.XmlChanged)
+                target.Save();
+            diffs.Log.ForEach(line => Console.WriteLine("Merged {0}:{1}", diffs.PartName, line));
+            Console.WriteLine("{0}: {1} of {2} merged", diffs.PartName, Conflicts(diffs).Count(c => c.Fixed), Conflicts(diffs).Count());
+        }
+        if (set.StringTableChanged)
+            plant.GetStringTableReader().Save();
+        pnid.GetProjectVariable("Client", out string client);
+        Console.WriteLine("PnId now: client {0}, class Valve {1}, tag formats {2}, pick list Fluids {3}", client, pnid.CacheDatabase.Tables["Valve"] != null,
+            string.Join(", ", pnid.GetAllTagFormats().Keys), string.Join(", ", pnid.Picklists["Fluids"].Select(i => i.Value)));
         return 0;
+    }
+
+    static IEnumerable<Conflict> Conflicts(ProjectDiffs d) =>
+        d.TableConflicts.Values.Concat(d.PiklistConflicts.Values).Concat(d.AutogenConflicts).Concat(d.FileFormatConflicts).Concat(d.ProjectCategoryConflicts)
+            .Concat(d.DrawingCategoryConflicts).Concat(d.ProjectVariableConflicts).Concat(d.TagFormatConflicts.Values).Concat(d.ImportExportSettingConflicts.Values);
+
+    static void Print(ConflictDisplay shown, string indent)
+    {
+        if (shown == null)
+            return;
+        Console.WriteLine(indent + shown.Value);
+        foreach (ConflictDisplay child in shown.Children)
+            Print(child, indent + "  ");
     }
 
     static string SaveDrawing(Project part, string name, Action<Database> build)
