@@ -19,6 +19,7 @@ using Xunit;
 public class Step2Tests : IDisposable
 {
     readonly string dir = Path.Combine(Path.GetTempPath(), "s2" + Guid.NewGuid().ToString("N"));
+    readonly PlantProject previous = PlantApplication.CurrentProject;
     readonly PlantProject plant;
     readonly Project pnid, piping;
 
@@ -36,6 +37,7 @@ public class Step2Tests : IDisposable
     {
         foreach (Document doc in Application.DocumentManager)
             doc.CloseAndDiscard();
+        PlantApplication.CurrentProject = previous;
         Directory.Delete(dir, true);
     }
 
@@ -130,12 +132,16 @@ public class Step2Tests : IDisposable
         string guid = Add(pnid, file).Guid;
         pnid.CreateAutoGenPropertiesTable();
         Row(pnid, Project.DWGAUTOGENTABLENAME, "PnPDrawingGuid", guid, "Name", "Seq");
+        PnPTable custom = pnid.CacheDatabase.Tables.Add(new PnPTable("PnPDrawingCustomProperties", pnid.CacheDatabase.Tables["PnPBase"], false));
+        custom.Columns.Add(new PnPColumn("PnPDrawingGuid", typeof(string), 255));
+        Row(pnid, custom.Name, "PnPDrawingGuid", guid);
         File.SetLastWriteTimeUtc(pnid.ProjectXmlFile, new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc));
         bool removed = false;
         var events = Watch(() => removed = PnPProjectUtils.RemoveDrawing(file));
         Assert.True(removed);
         Assert.Null(pnid.GetDwgFile(guid));
         Assert.Empty(pnid.CacheDatabase.Tables[Project.DWGAUTOGENTABLENAME].Select());
+        Assert.Empty(custom.Select());
         Assert.False(PnPProjectUtils.DoesDrawingHaveVersion(file));
         Assert.False(events.Single().Added);
         Assert.True(File.GetLastWriteTimeUtc(pnid.ProjectXmlFile).Year > 2001);
@@ -349,7 +355,7 @@ public class Step2Tests : IDisposable
         Assert.Equal(new object[] { "Sheet", "Sheet no", 0, 0 }, new object[] { sheet.Key, sheet.DisplayName, sheet.LastUsed, sheet.Id });
 
         Row(pnid, Project.DWGAUTOGENTABLENAME, "PnPDrawingGuid", "{A}", "Name", "Seq");
-        Row(pnid, Project.DWGAUTOGENTABLENAME, "PnPDrawingGuid", "{B}", "Name", "Seq");
+        Assert.Equal("Seq", pnid.RowToAutogenProperty(Row(pnid, Project.DWGAUTOGENTABLENAME, "PnPDrawingGuid", "{B}", "Name", "Seq")).DisplayName);
         pnid.RemoveDrawingAutogenProperties("{A}");
         Assert.Equal(new object[] { Project.PROJECTDWGGUID, "{B}" }, table.Select().Select(r => r["PnPDrawingGuid"]));
     }
