@@ -194,7 +194,7 @@ namespace Autodesk.ProcessPower.Common
                             if ( File.Exists( excelPath ) )
                             {
                                 // Put a default value for older version 9.0, 8.0 ...
-                                decOfficeVersion = (decimal)12.0;
+                                decOfficeVersion = Math.Max( decOfficeVersion, (decimal)12.0 );
                                 // 12.0 is the floor whenever EXCEL.EXE exists. A lower parsed
                                 // version never replaces it.
                                 Microsoft.Win32.RegistryKey rkCommon = rkOffice.OpenSubKey( "Common" );

@@ -79,6 +79,7 @@ public class FileNameTests
             office.CreateSubKey( @"16.0\Excel\InstallRoot" ).SetValue( "Path", dir + Path.DirectorySeparatorChar );
             office.CreateSubKey( @"16.0\Common\ProductVersion" ).SetValue( "LastProduct", "16.0.4266" );
             office.CreateSubKey( @"9.0\Excel\InstallRoot" ).SetValue( "Path", dir + "missing" );
+            office.CreateSubKey( @"17.0\Excel\InstallRoot" ).SetValue( "Path", dir + Path.DirectorySeparatorChar );
             version = ExcelProductVersion( office );
         }
         Registry.CurrentUser.DeleteSubKeyTree( keyName );
