@@ -126,16 +126,33 @@ namespace Autodesk.ProcessPower.ProjectManager
                 PnPSyncConflicts conflicts = null;
                 if (!availExists && PnPProjectUtils.AddDrawingToDataLinksManager(this, db, name, file, false, ref conflicts))
                     dwg = GetDwgFile(db.FingerprintGuid);
+                // A closed drawing's hint is written and saved through the side database while it
+                // is enlisted, so the part records the save stamp the file then has.
+                if (dwg != null && !availExists && !isOpen && !PnPProjectUtils.IsDrawingReadOnly(file, out _))
+                {
+                    using (OpenCloseTransaction trans = db.TransactionManager.StartOpenCloseTransaction())
+                    {
+                        bool bInProject = WriteHintToDictionary(trans, db, dwg.Guid, file, OwnerPlantProject.ProjectPartName(this));
+                        trans.Commit();
+                        db.RetainOriginalThumbnailBitmap = true;
+                        if (bInProject)
+                            db.SaveAs(file, DwgVersion.Current);
+                    }
+                }
             }
             finally
             {
                 if (!isOpen)
+                {
+                    DataLinksManager?.UnenlistDrawing(db);
                     db.Dispose();
+                }
             }
 
             if (dwg != null && !availExists)
             {
-                PnPProjectUtils.UpdatePPHint(this, dwg);
+                if (isOpen)
+                    PnPProjectUtils.UpdatePPHint(this, dwg);
                 FireAddOrRemoveDrawing(file, true);
             }
             return dwg;

@@ -117,6 +117,7 @@ public class Step2Tests : IDisposable
         bool active = true, exists = true;
         var events = Watch(() => dwg = pnid.AddPnPDrawingFile(file, "", "A", ref active, ref exists));
         Assert.False(active || exists);
+        Assert.False(pnid.IsDrawingOutOfSync(file, null));
         Assert.Equal(dwg.Id, pnid.DataLinksManager.GetDrawingId(Read(file).FingerprintGuid));
         Assert.Equal(Path.Combine(pnid.ProjectDwgDirectoryRelative, "A.dwg"), dwg.RelativeFileName);
         Assert.Equal("PnId", PnPProjectUtils.GetProjectPartTypeFromDrawingFile(file));
