@@ -302,7 +302,7 @@ namespace IFCoutCommon
                 string modProp = _PropData[pd].ModifiedProperty;
                 for (int cp = 0; cp < _currentPart.PropNames.Count; cp++)
                 {
-                    if (_currentPart.PropNames[cp].Trim().Equals(modProp.Trim()))
+                    if (_currentPart.PropNames[cp].Trim().Equals(modProp.Trim()) && _currentPart.PropValues.Count > cp)
                     {
                         string val = _currentPart.PropValues[cp].Trim();
                         // In value-only mode, blank values are left out. Otherwise the property is
@@ -638,10 +638,10 @@ namespace IFCoutCommon
 
                 // Trimmed by the arc's second and third points. If the curve reports no sense
                 // agreement, it is rebuilt with the flag flipped.
-                IfcTrimmedCurve trc = new IfcTrimmedCurve(cirR, trimst, trimend, bval, IfcTrimmingPreference.PARAMETER);
+                IfcTrimmedCurve trc = new IfcTrimmedCurve(cirR, trimst, trimend, bval, IfcTrimmingPreference.CARTESIAN);
                 if (!trc.SenseAgreement)
                 {
-                    trc = new IfcTrimmedCurve(cirR, trimst, trimend, !bval, IfcTrimmingPreference.PARAMETER);
+                    trc = new IfcTrimmedCurve(cirR, trimst, trimend, !bval, IfcTrimmingPreference.CARTESIAN);
                 }
 
                 shaprep = ShapeRepresentationType.GeometricCurveSet;
@@ -820,10 +820,10 @@ namespace IFCoutCommon
                 IfcTrimmingSelect trimst = new IfcTrimmingSelect(sPt);
                 IfcTrimmingSelect trimend = new IfcTrimmingSelect(ePt);
 
-                tc = new IfcTrimmedCurve(cirR, trimst, trimend, bval, IfcTrimmingPreference.PARAMETER);
+                tc = new IfcTrimmedCurve(cirR, trimst, trimend, bval, IfcTrimmingPreference.CARTESIAN);
                 if (!tc.SenseAgreement)
                 {
-                    tc = new IfcTrimmedCurve(cirR, trimst, trimend, !bval, IfcTrimmingPreference.PARAMETER);
+                    tc = new IfcTrimmedCurve(cirR, trimst, trimend, !bval, IfcTrimmingPreference.CARTESIAN);
                 }
 
 
@@ -1210,8 +1210,7 @@ namespace IFCoutCommon
                 if (cpTemplate.OrignalName.Equals("ALL"))
                 {
                     ipropNorm = new IfcPropertySet(_db, cpTemplate.Name);
-                    // All sets for this element share its GlobalId.
-                    ipropNorm.GlobalId = ps.GlobalId;
+                    ipropNorm.Guid = System.Guid.NewGuid();
                     SetAutoCADProp(ps, ipropNorm);
                     AddCustomProps(cpTemplate._PropData, ipropNorm);
                     IfcRelDefinesByProperties prop1 = new IfcRelDefinesByProperties(ps, ipropNorm);
@@ -1219,7 +1218,7 @@ namespace IFCoutCommon
                 else if (tag.ToUpper().Equals((cpTemplate.OrignalName.ToUpper())))
                 {
                     ipropNorm = new IfcPropertySet(_db, cpTemplate.Name);
-                    ipropNorm.GlobalId = ps.GlobalId;
+                    ipropNorm.Guid = System.Guid.NewGuid();
                     SetAutoCADProp(ps, ipropNorm);
                     AddCustomProps(cpTemplate._PropData, ipropNorm);
                     IfcRelDefinesByProperties prop1 = new IfcRelDefinesByProperties(ps, ipropNorm);
@@ -1240,7 +1239,7 @@ namespace IFCoutCommon
                 if (cpTemplate._PropData.Count == 0)
                     continue;
                 ipropNorm = new IfcPropertySet(_db, cpTemplate.Name);
-                ipropNorm.GlobalId = ps.GlobalId;
+                ipropNorm.Guid = System.Guid.NewGuid();
                 SetAutoCADProp(ps, ipropNorm);
                 AddCustomProps(cpTemplate._PropData, ipropNorm);
                 IfcRelDefinesByProperties prop1 = new IfcRelDefinesByProperties(ps, ipropNorm);
@@ -1250,11 +1249,14 @@ namespace IFCoutCommon
 
         protected void SetProperties(IfcElement ps, string tag, bool bfromsteel = false)
         {
-            // bSP is a field, not a local. Once a SPECIALPART tag sets it, it stays true for every
-            // later part handled by this instance, so "BLOCK NAME" keeps renaming elements.
+            // Only a SPECIALPART tag lets "BLOCK NAME" rename the element.
             if (tag.ToUpper().Equals("SPECIALPART"))
             {
                 bSP = true;
+            }
+            else
+            {
+                bSP = false;
             }
 
             // The part's own identifier replaces the element's GlobalId only when it is non-blank.
@@ -1302,9 +1304,7 @@ namespace IFCoutCommon
                     ipropNorm = new IfcPropertySet(_db, _GroupTabName);
 
 
-                // The set reuses the element's GlobalId, so both entities carry the same id in the
-                // file.
-                ipropNorm.GlobalId = ps.GlobalId;
+                ipropNorm.Guid = System.Guid.NewGuid();
                 SetAutoCADProp(ps, ipropNorm);
                 // SetAutoCADProp runs first, so LAYER, Color and Phase come before the part's own
                 // properties in the set.

@@ -525,10 +525,10 @@ namespace IFCoutCommon
                                     bool sense = false;
                                     IfcTrimmingSelect startPnt = new IfcTrimmingSelect(cpt2);
                                     IfcTrimmingSelect endPnt = new IfcTrimmingSelect(cpt3);
-                                    var _arc = new IfcTrimmedCurve(_circle, startPnt, endPnt, sense, IfcTrimmingPreference.PARAMETER);
+                                    var _arc = new IfcTrimmedCurve(_circle, startPnt, endPnt, sense, IfcTrimmingPreference.CARTESIAN);
                                     if (!_arc.SenseAgreement)
                                     {
-                                        _arc = new IfcTrimmedCurve(_circle, startPnt, endPnt, !sense, IfcTrimmingPreference.PARAMETER);
+                                        _arc = new IfcTrimmedCurve(_circle, startPnt, endPnt, !sense, IfcTrimmingPreference.CARTESIAN);
                                     }
                                     AddShape(_arc, "Curve3D");
 

@@ -7,7 +7,7 @@ namespace GeometryGym.Ifc
     public enum IfcAnnotationTypeEnum { DIMENSION }
     public enum IfcProfileTypeEnum { AREA }
     public enum IfcKnotType { QUASI_UNIFORM_KNOTS }
-    public enum IfcTrimmingPreference { PARAMETER }
+    public enum IfcTrimmingPreference { CARTESIAN }
     public enum IfcBooleanOperator { UNION, DIFFERENCE }
     public enum IfcBeamTypeEnum { BEAM, T_BEAM, SPANDREL, NOTDEFINED }
     public enum IfcColumnTypeEnum { COLUMN }

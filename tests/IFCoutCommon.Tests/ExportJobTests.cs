@@ -106,7 +106,7 @@ namespace IFCoutCommon.Tests
             Plant3DPartData p = part._plnt;
             p.PnPGuid = "3vHRQ8oT0Hsm00051Mm008";
             p.Red = 255; p.Green = 128;
-            p.PropNames.AddRange(new[] { "SIZE", "TAG", "LAYER", "WSA_Line_No" });
+            p.PropNames.AddRange(new[] { "SIZE", "TAG", "LAYER", "WSA_Line_No", "NOVALUE" });
             p.PropValues.AddRange(new[] { "50", "", "Pipes", "L-1" });
             if (mode == "xdata")
                 p.XDATAListCol.Add(new XDATAList { AppName = "APP", PropValues = { "SIZE=50", "PLAIN" } });
@@ -121,7 +121,7 @@ namespace IFCoutCommon.Tests
                 w.SetExportWithValueOnly(mode == "valueonly");
                 w.SetExportLayer(mode == "layer");
                 if (mode == "all")
-                    w.SetcustomProps(new List<CustomizedProps> { Template("Custom", "ALL", "SIZE", "TAG") });
+                    w.SetcustomProps(new List<CustomizedProps> { Template("Custom", "ALL", "SIZE", "TAG", "NOVALUE") });
                 if (mode == "bytag")
                     w.SetcustomProps(new List<CustomizedProps> { Template("ValveSet", "valve", "SIZE"), Template("PumpSet", "Pump", "TAG") });
             }, new[] { part });
@@ -131,6 +131,8 @@ namespace IFCoutCommon.Tests
                 Assert.Equal("'PLAIN'", f[f.One("IFCVIRTUALELEMENT")][2]);
             else
                 Assert.Equal(p.PnPGuid, Str(f[f.One("IFCVALVE")][0]));
+            List<string> ids = f.Ids("IFCPROPERTYSET").Select(s => f[s][0]).Concat(f.Ids("IFCVALVE").Select(v => f[v][0])).ToList();
+            Assert.Equal(ids.Count, ids.Distinct().Count());
         }
 
         [Theory]
