@@ -47,6 +47,7 @@ namespace Autodesk.ProcessPower.Common
             if (m_fstream != null)
             {
                 m_fstream.Close();
+                m_fstream = null;
             }
         }
 

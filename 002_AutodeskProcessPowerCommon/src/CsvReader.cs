@@ -85,7 +85,10 @@ namespace Autodesk.ProcessPower.Common
                     }
                     else
                     {
-                        // EndWith marks a field whose closing quote was found on this line.
+                        // EndWith marks a field whose closing quote was found on this line. An
+                        // empty quoted field ("") gives an empty string.
+                        if (nextfield == null)
+                            nextfield = string.Empty;
                         status = QuotaStatus.EndWith;
                         inQuota = false;
                         break;
@@ -169,10 +172,9 @@ namespace Autodesk.ProcessPower.Common
         Dictionary<string, int> m_fieldNameToIndex;
         IEnumerable<Tuple<string, QuotaStatus>> m_currentLine;
         /// <summary>
-        /// The parser is static, so constructing any CsvReader changes the delimiter and the
-        /// open-quote state for every other reader.
+        /// Each reader has its own parser, so its delimiter and open-quote state are its own.
         /// </summary>
-        static CsvLineParser s_parser;
+        CsvLineParser m_parser;
 
         public CsvReader(string fname, Encoding encoding, char delimiter)
         {
@@ -180,7 +182,7 @@ namespace Autodesk.ProcessPower.Common
             m_reader = null;
             m_fieldNames = null;
             m_encoding = encoding;
-            s_parser = new CsvLineParser(delimiter);
+            m_parser = new CsvLineParser(delimiter);
         }
 
         public CsvReader(string fname, bool isUnicode)
@@ -191,7 +193,7 @@ namespace Autodesk.ProcessPower.Common
             // Unicode files are read as UTF-16 and tab-delimited. Other files use the platform
             // default encoding and commas.
             m_encoding = isUnicode ? Encoding.Unicode : Encoding.Default;
-            s_parser = new CsvLineParser(isUnicode ? '\t' : ',');
+            m_parser = new CsvLineParser(isUnicode ? '\t' : ',');
         }
         public void Open()
         {
@@ -284,7 +286,7 @@ namespace Autodesk.ProcessPower.Common
 
         private IEnumerable<Tuple<string, QuotaStatus>> ParseLine(string line)
         {
-            return s_parser.Parse(line);
+            return m_parser.Parse(line);
         }
     }
 }

@@ -14,35 +14,35 @@ namespace Autodesk.ProcessPower.Common
             ref IntPtr phProv,
             string szContainer,
             string szProvider,
-            UInt64 dwProvType,
-            UInt64 dwFlags);
+            UInt32 dwProvType,
+            UInt32 dwFlags);
         [DllImport("Advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern bool CryptCreateHash(
             IntPtr hProv,
             UInt32 Algid,
             IntPtr hKey,
-            UInt64 dwFlags,
+            UInt32 dwFlags,
             ref IntPtr phHash);
         [DllImport("Advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern bool CryptHashData(
             IntPtr hHash,
             byte[] pbData,
-            UInt64 dwDataLen,
-            UInt64 dwFlags);
+            UInt32 dwDataLen,
+            UInt32 dwFlags);
 
         [DllImport("Advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern bool CryptGetHashParam(
                 IntPtr hHash,
-                UInt64 dwParam,
+                UInt32 dwParam,
                 byte[] pbData,
-                ref UInt64 dwDataLen,
-                UInt64 dwFlags);
+                ref UInt32 dwDataLen,
+                UInt32 dwFlags);
 
         [DllImport("Advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern bool CryptDestroyHash(IntPtr hHash);
 
         [DllImport("Advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        static extern bool CryptReleaseContext(IntPtr hProv, UInt64 dwFlags);
+        static extern bool CryptReleaseContext(IntPtr hProv, UInt32 dwFlags);
 
         /// <summary>
         /// Encrypts the text with AES using the given key and IV. The key and IV lengths must be
@@ -214,13 +214,13 @@ namespace Autodesk.ProcessPower.Common
                 {
                     byte[] strBytes = Encoding.Default.GetBytes(input);
 
-                    if(CryptHashData(hash, strBytes, (UInt64)strBytes.Length, 0))
+                    if(CryptHashData(hash, strBytes, (UInt32)strBytes.Length, 0))
                     {
-                        const UInt64 HP_HASHVAL = 0x0002;
+                        const UInt32 HP_HASHVAL = 0x0002;
                         // MD5 gives exactly 16 bytes, which is the length the Guid(byte[])
                         // constructor requires.
                         byte[] valBuf = new byte[16];
-                        UInt64 dwLen = 16;
+                        UInt32 dwLen = 16;
                         if (CryptGetHashParam(hash, HP_HASHVAL, valBuf, ref dwLen, 0))
                         {
                             result = new Guid(valBuf);

@@ -217,7 +217,7 @@ namespace Autodesk.ProcessPower.Common
                     }
                     catch { }
 
-                    dataRow[field.Name] = obj;
+                    dataRow[field.Name] = obj ?? DBNull.Value;
                 }
 
                 dataTable.Rows.Add(dataRow);

@@ -203,7 +203,7 @@ namespace Autodesk.ProcessPower.Common
                                     Microsoft.Win32.RegistryKey rkProdVersion = rkCommon.OpenSubKey( "ProductVersion" );
                                     if ( rkProdVersion != null )
                                     {
-                                        string strProdVesion = (string)rkProdVersion.GetValue( "LastProduct" );
+                                        string strProdVesion = (string)rkProdVersion.GetValue( "LastProduct" ) ?? string.Empty;
                                         // Keeps only the first two parts of LastProduct, so
                                         // "16.0.1234" parses as 16.0. A value with only one dot
                                         // leaves dotIndex at -1, and Substring then throws.
@@ -213,8 +213,8 @@ namespace Autodesk.ProcessPower.Common
 
                                         decimal decExcelVersion = string.IsNullOrEmpty( strProdVesion ) ? decOfficeVersion
                                             : decimal.Parse( strProdVesion.Substring( 0, dotIndex ), System.Globalization.CultureInfo.InvariantCulture );
-                                        // Any exception, such as a missing value or a parse
-                                        // failure, is caught below. The highest version found
+                                        // Any exception, such as a parse failure, is caught
+                                        // below. A missing value reads as empty. The highest version found
                                         // before the failure is still returned.
                                         if ( decExcelVersion > decOfficeVersion )
                                             decOfficeVersion = decExcelVersion;

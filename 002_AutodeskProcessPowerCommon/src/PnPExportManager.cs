@@ -189,6 +189,11 @@ namespace Autodesk.ProcessPower.Common
             else
             {
                 worksheet = ExportFromDataTable( wb, dt, bWriteSheetsWithNoData, data );
+                if ( data != null && worksheet != null )
+                {
+                    DecorateSheet( worksheet, data );
+                    headerRow = 2;
+                }
             }
 
             // Every column starts locked. Writable properties are unlocked by position, so the

@@ -1,6 +1,6 @@
 /* Stand-in for the Windows CryptoAPI in Advapi32.dll: the six functions Encryption.ComputeHashGuid
    imports, with a real MD5 (CALG_MD5). Built as libAdvapi32.so, which Mono finds for "Advapi32.dll".
-   DWORD arguments are 64-bit here because the C# declarations pass UInt64. */
+   DWORD arguments are 32-bit, as the C# declarations pass UInt32. */
 #include <math.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -55,7 +55,7 @@ static void md5_final( md5_t c, uint8_t out[16] )
         out[i] = (uint8_t)( c.h[i / 4] >> ( 8 * ( i % 4 ) ) );
 }
 
-int CryptAcquireContextW( void **phProv, const uint16_t *container, const uint16_t *provider, uint64_t provType, uint64_t flags )
+int CryptAcquireContextW( void **phProv, const uint16_t *container, const uint16_t *provider, uint32_t provType, uint32_t flags )
 {
     for ( int i = 0; i < 64; i++ )
         K[i] = (uint32_t)floor( fabs( sin( i + 1.0 ) ) * 4294967296.0 );
@@ -63,7 +63,7 @@ int CryptAcquireContextW( void **phProv, const uint16_t *container, const uint16
     return *phProv != NULL;
 }
 
-int CryptCreateHash( void *hProv, uint32_t algid, void *hKey, uint64_t flags, void **phHash )
+int CryptCreateHash( void *hProv, uint32_t algid, void *hKey, uint32_t flags, void **phHash )
 {
     if ( hProv == NULL || algid != 0x8003 )
         return 0;
@@ -75,7 +75,7 @@ int CryptCreateHash( void *hProv, uint32_t algid, void *hKey, uint64_t flags, vo
     return 1;
 }
 
-int CryptHashData( void *hHash, const uint8_t *data, uint64_t len, uint64_t flags )
+int CryptHashData( void *hHash, const uint8_t *data, uint32_t len, uint32_t flags )
 {
     if ( hHash == NULL )
         return 0;
@@ -83,7 +83,7 @@ int CryptHashData( void *hHash, const uint8_t *data, uint64_t len, uint64_t flag
     return 1;
 }
 
-int CryptGetHashParam( void *hHash, uint64_t param, uint8_t *data, uint64_t *len, uint64_t flags )
+int CryptGetHashParam( void *hHash, uint32_t param, uint8_t *data, uint32_t *len, uint32_t flags )
 {
     /* HP_HASHVAL only; a short buffer gets the size needed and fails */
     if ( hHash == NULL || param != 2 )
@@ -104,7 +104,7 @@ int CryptDestroyHash( void *hHash )
     return hHash != NULL;
 }
 
-int CryptReleaseContext( void *hProv, uint64_t flags )
+int CryptReleaseContext( void *hProv, uint32_t flags )
 {
     free( hProv );
     return hProv != NULL;

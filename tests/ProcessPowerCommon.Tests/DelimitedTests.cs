@@ -31,7 +31,7 @@ public class DelimitedTests
     [Fact]
     public void ReadsHeaderAndQuotedFields()
     {
-        var r = new CsvReader( Tmp.File( "r.csv", "Tag,Desc,,Note\nP1,\"big, \"\"hot\"\"\"  ,x\n" ), false );
+        var r = new CsvReader( Tmp.File( "r.csv", "Tag,Desc,,Note\nP1,\"big, \"\"hot\"\"\"  ,x\nP2,\"\",y,z\n" ), false );
         r.Open();
         Assert.Equal( new[] { "Tag", "Desc", "", "Note" }, r.FieldNames.Cast<string>() );
         Assert.True( r.Next() );
@@ -41,6 +41,8 @@ public class DelimitedTests
         Assert.Equal( "x", r[2] );
         Assert.Equal( string.Empty, r["Note"] );
         Assert.False( r.HasField( "" ) );
+        Assert.True( r.Next() );
+        Assert.Equal( new[] { "P2", "", "y", "z" }, Enumerable.Range( 0, r.Count ).Select( i => r[i] ) );
         Assert.False( r.Next() );
         r.Close();
     }
