@@ -1494,7 +1494,10 @@ namespace Autodesk.ProcessPower.ProjectManager
                 
                 pM = prj.DataLinksManager;
                 if (pM == null)
+                {
+                    db.DisableUndoRecording(bUndoRecodingState);
                     return false;
+                }
 
                 string sRelativeFileName = FileHelper.RelativePathTo(Path.GetDirectoryName(prj.ProjectXmlFile), 
                     sFile);

@@ -295,6 +295,7 @@ public abstract partial class Project : XmlDocument
                     // here.
                     db.ReadDwgFile(dwgPath, FileShare.Read, true, null);
                     result = CollectNonDwgXrefsForDatabase(dwgPath, db);
+                    db.Dispose();
                 }
                 catch (Exception)
                 {
@@ -715,8 +716,10 @@ public abstract partial class Project : XmlDocument
                 }
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            var eventArgs = new ProjectErrorOccurredEventArgs(this, e.Message, e);
+            FireErrorOccurred(eventArgs);
         }
 
         return items;

@@ -169,6 +169,8 @@ namespace Autodesk.ProcessPower.ProjectManager
                     columns.Add(PICKLISTDISPLAYNAMECOLUMN);
                     if (bReadOnly)
                        columns.Add(PICKLIST_ISREADONLY_COLUMN);
+                    if (picklistTable.Columns.Contains(PICKLIST_ISSHARED_COLUMN))
+                       columns.Add(PICKLIST_ISSHARED_COLUMN);
                     columns.Add(PICKLISTVALUECOLUMN);
                     columns.Add(PICKLISTVALUEDESCRIPTIONCOLUMN);
                     columns.Add(pickListIDCol);
@@ -374,9 +376,11 @@ namespace Autodesk.ProcessPower.ProjectManager
                 rowPlInst[PICKLISTNAMECOLUMN] = strName;
                 rowPlInst[PICKLISTTYPECOLUMN] = strType;
                 rowPlInst[PICKLISTDISPLAYNAMECOLUMN] = strDisplayName;
-                // IsReadOnly is written without checking that the column exists, unlike IsShared.
-                // On a table without that column the call throws and the method returns -1.
-                rowPlInst[PICKLIST_ISREADONLY_COLUMN] = bReadOnly;
+                // IsReadOnly and IsShared are written only where the table has those columns.
+                if (tblPl.Columns.Contains(PICKLIST_ISREADONLY_COLUMN))
+                {
+                    rowPlInst[PICKLIST_ISREADONLY_COLUMN] = bReadOnly;
+                }
                 if (tblPl.Columns.Contains(PICKLIST_ISSHARED_COLUMN))
                 {
                     rowPlInst[PICKLIST_ISSHARED_COLUMN] = bIsShared;

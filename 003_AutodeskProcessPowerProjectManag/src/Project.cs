@@ -579,12 +579,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                     }
                     if (ge != null)
                     {
-                        // Only an existing attribute is overwritten. When annotationOffsetDistance
-                        // is absent, this setter adds nothing.
-                        if (ge.HasAttribute("annotationOffsetDistance"))
-                        {
-                            ge.SetAttribute("annotationOffsetDistance", value.ToString());
-                        }
+                        ge.SetAttribute("annotationOffsetDistance", value.ToString());
                     }
                 }
 

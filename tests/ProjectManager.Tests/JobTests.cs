@@ -47,6 +47,7 @@ public class JobTests
     {
         p.Piping.WorkHistoryPromptType = WorkHistoryPromptType.eFileClose;
         p.Piping.WorkHistoryPromptType = WorkHistoryPromptType.eUnknown;
+        ((XmlElement)p.Piping.SelectSingleNode("/Project/GeneralSettings")).RemoveAttribute("annotationOffsetDistance");
         p.Piping.AnnotationOffsetDistance = 2.5f;
         Assert.Equal(WorkHistoryPromptType.eFileClose, p.Piping.WorkHistoryPromptType);
         Assert.Equal(2.5f, p.Piping.AnnotationOffsetDistance);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Autodesk.ProcessPower.DataObjects;
 using Autodesk.ProcessPower.DataObjects.Synchronization;
 using Autodesk.ProcessPower.ProjectManager;
 using Xunit;
@@ -68,6 +69,18 @@ public class RuleTests
         Assert.DoesNotContain(p.PnId.ProjectItems, i => i.Guid == p.CGuid);
         Assert.Equal(new[] { p.CGuid }, area.Children.Select(c => c.Guid));
         Assert.Null(p.PnId.GetFolder(p.AGuid));
+    }
+
+    [Fact]
+    public void PicklistIsAddedToATableWithoutTheReadOnlyColumn()
+    {
+        PnPDatabase db = p.Misc.CacheDatabase;
+        PnPTable lists = new PnPTable("PnPPicklists", db.Tables[PnPDatabase.PnPBase], false);
+        foreach (string column in new[] { "PicklistName", "DisplayName", "PicklistType" })
+            lists.Columns.Add(new PnPColumn(column, typeof(string), 255));
+        db.Tables.Add(lists);
+        Assert.NotNull(p.Misc.Picklists.Add("Old", "Old", false));
+        Assert.Single(lists.Select(), r => r["PicklistName"].Equals("Old"));
     }
 
     [Fact]

@@ -131,7 +131,11 @@ namespace Autodesk.ProcessPower.DataObjects
             var sort = string.Join(",", (definition.Sort ?? new List<PnPSortItem>()).Select(s =>
                 PnPDatabase.ToSQLIdentifier(s.Column) + (s.Direction == ListSortDirection.Descending ? " DESC" : " ASC")));
             var table = new PnPTable(t, null);
-            return new PnPQueryResults(t.Select(definition.Filter, sort).Select(r => new PnPRow(r, table)).ToList());
+            var rows = t.Select(definition.Filter, sort);
+            // the results hold the selected columns only
+            foreach (var c in t.Columns.Cast<DataColumn>().Where(c => definition.Columns != null && !definition.Columns.Contains(c.ColumnName)).ToList())
+                t.Columns.Remove(c);
+            return new PnPQueryResults(rows.Select(r => new PnPRow(r, table)).ToList());
         }
     }
 
