@@ -213,9 +213,9 @@ namespace Autodesk.ProcessPower.Common
 
                                         decimal decExcelVersion = string.IsNullOrEmpty( strProdVesion ) ? decOfficeVersion
                                             : decimal.Parse( strProdVesion.Substring( 0, dotIndex ), System.Globalization.CultureInfo.InvariantCulture );
-                                        // Any exception, such as a parse failure, is caught
-                                        // below. A missing value reads as empty. The highest version found
-                                        // before the failure is still returned.
+                                        // A missing value reads as empty. Any exception, such
+                                        // as a parse failure, is caught below. The highest
+                                        // version found before the failure is still returned.
                                         if ( decExcelVersion > decOfficeVersion )
                                             decOfficeVersion = decExcelVersion;
                                     }

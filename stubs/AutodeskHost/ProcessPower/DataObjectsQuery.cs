@@ -133,8 +133,9 @@ namespace Autodesk.ProcessPower.DataObjects
             var table = new PnPTable(t, null);
             var rows = t.Select(definition.Filter, sort);
             // the results hold the selected columns only
-            foreach (var c in t.Columns.Cast<DataColumn>().Where(c => definition.Columns != null && !definition.Columns.Contains(c.ColumnName)).ToList())
-                t.Columns.Remove(c);
+            if (definition.Columns != null)
+                foreach (var c in t.Columns.Cast<DataColumn>().Where(c => !definition.Columns.Contains(c.ColumnName)).ToList())
+                    t.Columns.Remove(c);
             return new PnPQueryResults(rows.Select(r => new PnPRow(r, table)).ToList());
         }
     }
