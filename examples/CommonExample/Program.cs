@@ -9,7 +9,7 @@ using System.Security.Cryptography;
 using Autodesk.ProcessPower.Common;
 
 /// <summary>
-/// Uses part 002 as a caller would: a delimited file written and read back, two sources exported
+/// Uses the common library as a caller would: a delimited file written and read back, two sources exported
 /// to a workbook and to delimited files, the workbook read back, a text encrypted and decrypted.
 /// </summary>
 class Program

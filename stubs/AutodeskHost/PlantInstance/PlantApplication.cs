@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's API: the plant session (Autodesk.ProcessPower.PlantInstance). Compiled into part 003 (it needs PlantProject):
+// Stand-in for the CAD host's API: the plant session (Autodesk.ProcessPower.PlantInstance). Compiled into the project manager (it needs PlantProject):
 // the host (a test or the example) sets CurrentProject after loading a plant project.
 namespace Autodesk.ProcessPower.PlantInstance
 {
