@@ -8,7 +8,7 @@ using System.Text;
 namespace Autodesk.ProcessPower.Common
 {
     /// <summary>
-    /// Splits one line into fields. inQuota and status survive between Parse calls, so a quoted
+    /// Splits one line into fields. inQuote and status survive between Parse calls, so a quoted
     /// field left open at the end of one line is continued by the next line.
     /// </summary>
     class CsvLineParser
@@ -19,7 +19,7 @@ namespace Autodesk.ProcessPower.Common
         /// <summary>
         /// True while a quoted field has been opened but its closing quote has not yet been seen.
         /// </summary>
-        bool inQuota;
+        bool inQuote;
         QuotaStatus status;
         internal CsvLineParser(char delimiter)
         {
@@ -68,7 +68,7 @@ namespace Autodesk.ProcessPower.Common
         /// Reads a quoted field. A doubled quote ("") adds one literal quote, and a single quote
         /// closes the field. Text after initVal is appended.
         /// </summary>
-        string HandleQuota(string initVal)
+        string HandleQuote(string initVal)
         {
             string nextfield = initVal;
             for (char ch = NextChar(); ch != (char)0xFFFF; ch = NextChar())
@@ -90,7 +90,7 @@ namespace Autodesk.ProcessPower.Common
                         if (nextfield == null)
                             nextfield = string.Empty;
                         status = QuotaStatus.EndWith;
-                        inQuota = false;
+                        inQuote = false;
                         break;
                     }
                 }
@@ -102,7 +102,7 @@ namespace Autodesk.ProcessPower.Common
                         // BeginWith stays only if the line ends before the closing quote. The
                         // field then continues on the next line.
                         status = QuotaStatus.BeginWith;
-                        inQuota = true;
+                        inQuote = true;
                     }
                     else
                         nextfield += ch;
@@ -131,13 +131,13 @@ namespace Autodesk.ProcessPower.Common
             string field = null;
             if (CurrentChar() == '\"')
             {
-                field = HandleQuota(null);
+                field = HandleQuote(null);
             }
-            else if (inQuota)
+            else if (inQuote)
             {
                 // Continuation of a field quoted on an earlier line. The current character is
-                // passed in because HandleQuota starts by advancing.
-                field = HandleQuota(CurrentChar().ToString());
+                // passed in because HandleQuote starts by advancing.
+                field = HandleQuote(CurrentChar().ToString());
             }
             else
             {
