@@ -59,7 +59,7 @@ namespace Autodesk.ProcessPower.Common
         private char CurrentChar()
         {
             if (m_curpos >= m_line.Length)
-                return (char)0xFFFF;
+                return char.MaxValue;
 
             return m_line[m_curpos];
         }
@@ -71,7 +71,7 @@ namespace Autodesk.ProcessPower.Common
         string HandleQuote(string initVal)
         {
             string nextfield = initVal;
-            for (char ch = NextChar(); ch != (char)0xFFFF; ch = NextChar())
+            for (char ch = NextChar(); ch != char.MaxValue; ch = NextChar())
             {
                 if (ch == '\"')
                 {
@@ -94,7 +94,7 @@ namespace Autodesk.ProcessPower.Common
                         break;
                     }
                 }
-                else if (ch != (char)0xFFFF)
+                else if (ch != char.MaxValue)
                 {
                     if (nextfield == null)
                     {
