@@ -189,35 +189,35 @@ namespace Autodesk.ProcessPower.Common
                 var dataRow = dataTable.NewRow();
                 foreach (var field in table.Fields)
                 {
-                    object obj = null;
+                    object value = null;
                     try
                     {
                         // Field.Index is 0-based and Cell is 1-based.
                         var cell = row.Cell(field.Index + 1);
                         if (cell.DataType == XLDataType.Number)
                         {
-                            obj = cell.GetDouble();
+                            value = cell.GetDouble();
                         }
                         else if (cell.DataType == XLDataType.Text)
                         {
-                            obj = cell.GetString();
+                            value = cell.GetString();
                         }
                         else if (cell.DataType == XLDataType.Boolean)
                         {
-                            obj = cell.GetBoolean();
+                            value = cell.GetBoolean();
                         }
                         else if (cell.DataType == XLDataType.DateTime)
                         {
-                            obj = cell.GetDateTime();
+                            value = cell.GetDateTime();
                         }
                         else if (cell.DataType == XLDataType.TimeSpan)
                         {
-                            obj = cell.GetTimeSpan();
+                            value = cell.GetTimeSpan();
                         }
                     }
                     catch { }
 
-                    dataRow[field.Name] = obj ?? DBNull.Value;
+                    dataRow[field.Name] = value ?? DBNull.Value;
                 }
 
                 dataTable.Rows.Add(dataRow);
@@ -303,8 +303,7 @@ namespace Autodesk.ProcessPower.Common
         public static string NormalizeSheetName(string srcSheetName, System.Collections.Generic.Dictionary<string, ISheetDescription>.KeyCollection keys = null, int suffix = 0)
         {
             string normalized = SanitizeSheetName(srcSheetName);
-            var result = NormalizeSheetNameInternal(normalized, keys, suffix);
-            return result;
+            return NormalizeSheetNameInternal(normalized, keys, suffix);
         }
 
         /// <summary>
