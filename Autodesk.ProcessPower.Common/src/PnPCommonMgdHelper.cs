@@ -194,7 +194,7 @@ namespace Autodesk.ProcessPower.Common
                             if ( File.Exists( excelPath ) )
                             {
                                 // Put a default value for older version 9.0, 8.0 ...
-                                decOfficeVersion = Math.Max( decOfficeVersion, (decimal)12.0 );
+                                decOfficeVersion = Math.Max( decOfficeVersion, 12M );
                                 // 12.0 is the floor whenever EXCEL.EXE exists. A lower parsed
                                 // version never replaces it.
                                 Microsoft.Win32.RegistryKey rkCommon = rkOffice.OpenSubKey( "Common" );
@@ -419,8 +419,7 @@ namespace Autodesk.ProcessPower.Common
         /// </summary>
         public static string BuildNozzleTag( string nozzleTag, long ownerRid )
         {
-            string tag = string.Concat( nozzleTag, '_', ownerRid );
-            return tag;
+            return string.Concat( nozzleTag, '_', ownerRid );
         }
     }
 }
