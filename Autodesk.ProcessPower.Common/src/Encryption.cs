@@ -158,8 +158,7 @@ namespace Autodesk.ProcessPower.Common
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < bytes.Length; i++)
             {
-                var hex = string.Format("{0:X2}", bytes[i]); 
-                sb.Append(hex);
+                sb.Append(string.Format("{0:X2}", bytes[i]));
             }
             return sb.ToString();
         }
