@@ -111,9 +111,9 @@ namespace Autodesk.ProcessPower.Common
                 wb.SaveAs( stream, false, false );
 
                 // save to requested path
-                var im = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open( stream, true );
-                DocumentFormat.OpenXml.Packaging.CloneableExtensions.Clone( im, filePath ).Dispose();
-                im.Dispose();
+                var document = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open( stream, true );
+                DocumentFormat.OpenXml.Packaging.CloneableExtensions.Clone( document, filePath ).Dispose();
+                document.Dispose();
             }
 
         }
@@ -283,8 +283,7 @@ namespace Autodesk.ProcessPower.Common
             Dictionary<string, ISheetDescription> dic = new Dictionary<string, ISheetDescription>();
             existingSheetNames?.ForEach( s => dic.Add( s, null ) );
 
-            var tableName = ExcelUtils.NormalizeSheetName( tb.TableName, dic?.Keys );
-            tb.TableName = tableName;
+            tb.TableName = ExcelUtils.NormalizeSheetName( tb.TableName, dic?.Keys );
 
             return tb;
         }
