@@ -69,15 +69,15 @@ namespace Autodesk.ProcessPower.Common
             {
                 foreach (DataRow dr in dt.Rows)
                 {
-                    List<string> list = new List<string>();
+                    List<string> cells = new List<string>();
                     foreach (DataColumn column in dt.Columns)
                     {
                         // The copy is made at construction, so later edits to dt are not seen by
                         // GetRows.
-                        list.Add(dr[column].ToString());
+                        cells.Add(dr[column].ToString());
                     }
 
-                    m_rows.Add(list);
+                    m_rows.Add(cells);
                 }
             }
         }
