@@ -280,10 +280,10 @@ namespace Autodesk.ProcessPower.Common
                 tb.Columns.Remove( DataTableRowId );
             }
 
-            Dictionary<string, ISheetDescription> dic = new Dictionary<string, ISheetDescription>();
-            existingSheetNames?.ForEach( s => dic.Add( s, null ) );
+            Dictionary<string, ISheetDescription> takenNames = new Dictionary<string, ISheetDescription>();
+            existingSheetNames?.ForEach( s => takenNames.Add( s, null ) );
 
-            tb.TableName = ExcelUtils.NormalizeSheetName( tb.TableName, dic?.Keys );
+            tb.TableName = ExcelUtils.NormalizeSheetName( tb.TableName, takenNames?.Keys );
 
             return tb;
         }
