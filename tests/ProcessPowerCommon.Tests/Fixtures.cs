@@ -5,10 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Autodesk.ProcessPower.Common;
-using Xunit;
-
-// CsvReader keeps one static line parser, so readers must not run side by side.
-[assembly: CollectionBehavior( DisableTestParallelization = true )]
 
 static class Tmp
 {
