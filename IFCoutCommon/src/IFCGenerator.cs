@@ -39,9 +39,9 @@ namespace IFCoutCommon
         protected IfcRelContainedInSpatialStructure _containment;
         protected IfcProject _project;
         internal int _iCounter;
-        protected bool _IsQuazi;
-        int NumOFEntities;
-        protected ShapeRepresentationType shaprep = ShapeRepresentationType.SweptSolid;
+        protected bool _IsQuasi;
+        int NumOfEntities;
+        protected ShapeRepresentationType shapeRepType = ShapeRepresentationType.SweptSolid;
 
 
 
@@ -76,7 +76,7 @@ namespace IFCoutCommon
 
         protected IFCUnits _IFCUnits = IFCUnits.Millimetre;
         bool _bReduceFileSize = true;
-        private bool isinsilation = false;
+        private bool isInsulation = false;
 
         private List<CustomizedProps> _customProps = new List<CustomizedProps>();
 
@@ -157,21 +157,21 @@ namespace IFCoutCommon
             _vFeatures = vFeatures;
         }
 
-        internal void SetNumOFEntities(int num)
+        internal void SetNumOfEntities(int num)
         {
-            NumOFEntities = num;
+            NumOfEntities = num;
         }
 
-        internal void SetQuazi(bool b)
+        internal void SetQuasi(bool b)
         {
-            _IsQuazi = b;
+            _IsQuasi = b;
         }
 
         /// <summary>
         /// The text representation goes into ShapeArray. The font size is fixed at 15, whatever the
         /// text.
         /// </summary>
-        protected void CreateText1(string text, IfcCartesianPoint origin, IfcDirection refDirection)
+        protected void CreateTextLiteral(string text, IfcCartesianPoint origin, IfcDirection refDirection)
         {
             IfcAxis2Placement3D placement = new IfcAxis2Placement3D(origin);
             placement.Location = origin;
@@ -603,7 +603,7 @@ namespace IFCoutCommon
                 IfcVertexPoint eVert = new IfcVertexPoint(end);
                 IfcKnotType ktype = IfcKnotType.QUASI_UNIFORM_KNOTS;
                 IfcBSplineCurveWithKnots ibspline = new IfcBSplineCurveWithKnots(deg, cpts, mult, hsetKnot, ktype);
-                shaprep = ShapeRepresentationType.GeometricCurveSet;
+                shapeRepType = ShapeRepresentationType.GeometricCurveSet;
                 AddShape(ibspline, "Curve3D");
             }
 
@@ -644,7 +644,7 @@ namespace IFCoutCommon
                     trc = new IfcTrimmedCurve(cirR, trimst, trimend, !bval, IfcTrimmingPreference.CARTESIAN);
                 }
 
-                shaprep = ShapeRepresentationType.GeometricCurveSet;
+                shapeRepType = ShapeRepresentationType.GeometricCurveSet;
                 AddShape(trc, "Curve3D");
             }
 
@@ -662,7 +662,7 @@ namespace IFCoutCommon
                 obj1.Axis = new IfcDirection(_db, cir.Normal.x, cir.Normal.y, cir.Normal.z);
                 IfcCircle cirR = new IfcCircle(obj1, cir.Radius);
                 cirR.Position = obj1;
-                shaprep = ShapeRepresentationType.GeometricCurveSet;
+                shapeRepType = ShapeRepresentationType.GeometricCurveSet;
                 AddShape(cirR, "Curve3D");
             }
 
@@ -678,7 +678,7 @@ namespace IFCoutCommon
                 // start-to-end distance, not along the start-to-end direction.
                 IfcVector vecdirection90 = new IfcVector(new IfcDirection(_db, norvec.x, norvec.y, norvec.z), pfirst.DistanceTo(psecond));
                 IfcLine tryline = new IfcLine(IfcStart, vecdirection90);
-                shaprep = ShapeRepresentationType.GeometricCurveSet;
+                shapeRepType = ShapeRepresentationType.GeometricCurveSet;
                 AddShape(tryline, "Curve3D");
             }
 
@@ -975,7 +975,7 @@ namespace IFCoutCommon
                 IfcTransRendering.Transparency = trans;
                 var _laggingSectionSurfaceStyle = new IfcSurfaceStyle(IfcTransRendering);
                 var _styledItem = new IfcStyledItem(model, _laggingSectionSurfaceStyle);
-                isinsilation = true;
+                isInsulation = true;
                 // Insulation that is not flagged transparent is renamed "Insulation", which
                 // changes the property set name written later by SetProperties(IfcElement).
                 if (_currentPart.IsTransparent == false)
@@ -989,7 +989,7 @@ namespace IFCoutCommon
                     new IfcSurfaceStyleRendering(
                     new IfcColourRgb(_db, _currentPart.Red / 255d, _currentPart.Green / 255d, _currentPart.Blue / 255d)));
                 var _styledItem = new IfcStyledItem(model, _laggingSectionSurfaceStyle);
-                isinsilation = false;
+                isInsulation = false;
             }
         }
 

@@ -168,8 +168,8 @@ namespace IFCoutCommon
             }
             var ifcGeometricSet = new IfcGeometricSet(curveList);
 
-            // Marks the current shape kind as curves for later steps that read shaprep.
-            shaprep = ShapeRepresentationType.Curve3D;
+            // Marks the current shape kind as curves for later steps that read shapeRepType.
+            shapeRepType = ShapeRepresentationType.Curve3D;
             // The mesh is placed at the world origin with default axes, so the curve coordinates
             // are used as given.
             var localPlacement =
@@ -858,8 +858,8 @@ namespace IFCoutCommon
                         var ifcGeometricSet = new IfcGeometricSet(curveList);
 
                         // Marks the current shape kind as curves for later steps that read
-                        // shaprep.
-                        shaprep = ShapeRepresentationType.Curve3D; 
+                        // shapeRepType.
+                        shapeRepType = ShapeRepresentationType.Curve3D; 
                         AddShape(ifcGeometricSet, "Curve3D");
                     }
 
