@@ -478,11 +478,11 @@ namespace IFCoutCommon
             cpt = new IfcCartesianPoint(_db, pt0.x, pt0.y, pt0.z);
         }
 
-        protected IfcSolidModel DoSingleTorus(IFCTorus cy)
+        protected IfcSolidModel DoSingleTorus(IFCTorus torus)
         {
             try
             {
-                IfcRevolvedAreaSolid revSolid = CreateTorus(cy);
+                IfcRevolvedAreaSolid revSolid = CreateTorus(torus);
                 if (revSolid != null)
                     return revSolid;
 
@@ -494,11 +494,11 @@ namespace IFCoutCommon
             }
         }
 
-        protected IfcSolidModel DoSingleCone(IFCCone cy)
+        protected IfcSolidModel DoSingleCone(IFCCone cone)
         {
             try
             {
-                IfcRevolvedAreaSolid revSolid = CreateCone(cy);
+                IfcRevolvedAreaSolid revSolid = CreateCone(cone);
                 if (revSolid != null)
                     return revSolid;
 
@@ -536,11 +536,11 @@ namespace IFCoutCommon
 
             IfcAxis2Placement3D pl = new IfcAxis2Placement3D(cpt, zdir, xDir);
 
-            IfcAxis1Placement Origin = new IfcAxis1Placement(new IfcDirection(_db, 1, 0, 0));
+            IfcAxis1Placement revolveAxis = new IfcAxis1Placement(new IfcDirection(_db, 1, 0, 0));
             IfcPolyline pline = new IfcPolyline(pts);
             profLoopDef = new IfcArbitraryClosedProfileDef("pol2", pline);
             profLoopDef.ProfileType = IfcProfileTypeEnum.AREA;
-            return new IfcRevolvedAreaSolid(profLoopDef, pl, Origin, angleFullRev);
+            return new IfcRevolvedAreaSolid(profLoopDef, pl, revolveAxis, angleFullRev);
         }
 
         protected void ExportHalfCylinder(IFCHalfCylinder cy)
@@ -575,17 +575,17 @@ namespace IFCoutCommon
                 // original knots within 0.001 of that value. For example, knots 0,0,0,1,1,1 give
                 // the list {0,1} with multiplicities {3,3}.
                 HashSet<double> hsetKnot = new HashSet<double>();
-                foreach (double db in initial.uKnots)
+                foreach (double knot in initial.uKnots)
                 {
-                    hsetKnot.Add(db);
+                    hsetKnot.Add(knot);
                 }
 
                 iVal = 0;
-                foreach (double db in hsetKnot)
+                foreach (double distinct in hsetKnot)
                 {
-                    foreach (double db1 in initial.uKnots)
+                    foreach (double knot in initial.uKnots)
                     {
-                        if (Math.Abs(db - db1) < 0.001)
+                        if (Math.Abs(distinct - knot) < 0.001)
                         {
                             iVal++;
                         }
@@ -610,16 +610,16 @@ namespace IFCoutCommon
 
             foreach (CEArc arc in ns.arcleCurves)
             {
-                IfcCartesianPoint cc = null;
-                GetPointFromList(ref cc, new PointXYZ(arc.Pt1.x, arc.Pt1.y, arc.Pt1.z));
-                IfcCartesianPoint cpp = null;
-                GetPointFromList(ref cpp, new PointXYZ(arc.Pt2.x, arc.Pt2.y, arc.Pt2.z));
-                IfcCartesianPoint cpc = null;
-                GetPointFromList(ref cpc, new PointXYZ(arc.Pt3.x, arc.Pt3.y, arc.Pt3.z));
-                IfcAxis2Placement3D obj1 = new IfcAxis2Placement3D(cc);
-                obj1.Axis = new IfcDirection(_db, arc.Normal.x, arc.Normal.y, arc.Normal.z);
-                IfcCircle cirR = new IfcCircle(obj1, arc.CalculatedRadius);
-                cirR.Position = obj1;
+                IfcCartesianPoint center = null;
+                GetPointFromList(ref center, new PointXYZ(arc.Pt1.x, arc.Pt1.y, arc.Pt1.z));
+                IfcCartesianPoint startPt = null;
+                GetPointFromList(ref startPt, new PointXYZ(arc.Pt2.x, arc.Pt2.y, arc.Pt2.z));
+                IfcCartesianPoint endPt = null;
+                GetPointFromList(ref endPt, new PointXYZ(arc.Pt3.x, arc.Pt3.y, arc.Pt3.z));
+                IfcAxis2Placement3D placement = new IfcAxis2Placement3D(center);
+                placement.Axis = new IfcDirection(_db, arc.Normal.x, arc.Normal.y, arc.Normal.z);
+                IfcCircle cirR = new IfcCircle(placement, arc.CalculatedRadius);
+                cirR.Position = placement;
                 bool bval = false;
 
                 PointXYZ pfirst = new PointXYZ(arc.Pt2.x, arc.Pt2.y, arc.Pt2.z);
@@ -633,8 +633,8 @@ namespace IFCoutCommon
                 IfcVertexPoint eVert = new IfcVertexPoint(vert1);
 
 
-                IfcTrimmingSelect trimst = new IfcTrimmingSelect(cpp);
-                IfcTrimmingSelect trimend = new IfcTrimmingSelect(cpc);
+                IfcTrimmingSelect trimst = new IfcTrimmingSelect(startPt);
+                IfcTrimmingSelect trimend = new IfcTrimmingSelect(endPt);
 
                 // Trimmed by the arc's second and third points. If the curve reports no sense
                 // agreement, it is rebuilt with the flag flipped.
@@ -651,17 +651,17 @@ namespace IFCoutCommon
             foreach (CECircle cir in ns.circleCurves)
             {
 
-                PointXYZ nrmcc = new PointXYZ(cir.Center.x, cir.Center.y, cir.Center.z);
+                PointXYZ center = new PointXYZ(cir.Center.x, cir.Center.y, cir.Center.z);
 
                 IfcCartesianPoint cirLocation = null;
-                GetPointFromList(ref cirLocation, new PointXYZ(nrmcc.x, nrmcc.y, nrmcc.z));
+                GetPointFromList(ref cirLocation, new PointXYZ(center.x, center.y, center.z));
 
                 IfcVertexPoint sVert = new IfcVertexPoint(cirLocation);
 
-                IfcAxis2Placement3D obj1 = new IfcAxis2Placement3D(cirLocation);
-                obj1.Axis = new IfcDirection(_db, cir.Normal.x, cir.Normal.y, cir.Normal.z);
-                IfcCircle cirR = new IfcCircle(obj1, cir.Radius);
-                cirR.Position = obj1;
+                IfcAxis2Placement3D placement = new IfcAxis2Placement3D(cirLocation);
+                placement.Axis = new IfcDirection(_db, cir.Normal.x, cir.Normal.y, cir.Normal.z);
+                IfcCircle cirR = new IfcCircle(placement, cir.Radius);
+                cirR.Position = placement;
                 shapeRepType = ShapeRepresentationType.GeometricCurveSet;
                 AddShape(cirR, "Curve3D");
             }
@@ -677,9 +677,9 @@ namespace IFCoutCommon
                 // The line runs from the start point along Perp, with a magnitude equal to the
                 // start-to-end distance, not along the start-to-end direction.
                 IfcVector vecdirection90 = new IfcVector(new IfcDirection(_db, norvec.x, norvec.y, norvec.z), pfirst.DistanceTo(psecond));
-                IfcLine tryline = new IfcLine(IfcStart, vecdirection90);
+                IfcLine ifcLine = new IfcLine(IfcStart, vecdirection90);
                 shapeRepType = ShapeRepresentationType.GeometricCurveSet;
-                AddShape(tryline, "Curve3D");
+                AddShape(ifcLine, "Curve3D");
             }
 
         }
@@ -688,30 +688,30 @@ namespace IFCoutCommon
         /// Cones whose length magnitude is 1 or less return null, so no solid is made. The profile
         /// is the two points pt1 and pt4, revolved a full turn about the placement at conebase.
         /// </summary>
-        protected IfcRevolvedAreaSolid CreateCone(IFCCone cy)
+        protected IfcRevolvedAreaSolid CreateCone(IFCCone cone)
         {
-            PointXYZ baseCenter = cy.BaseCenter;
-            double ICML = cy.Length;
+            PointXYZ baseCenter = cone.BaseCenter;
+            double coneLength = cone.Length;
 
 
-            if (Math.Abs(ICML) > 1)
+            if (Math.Abs(coneLength) > 1)
             {
-                PointXYZ apex = cy.pt1;
+                PointXYZ apex = cone.pt1;
 
-                double ApexLength = cy.apexLength;
-                double HalfAngle = cy.HalfAngle;
+                double ApexLength = cone.apexLength;
+                double HalfAngle = cone.HalfAngle;
 
                 // These intermediate values are computed but do not feed the profile.
                 double ICBR = System.Math.Tan(HalfAngle) * ApexLength;
-                double ICD = cy.Radius;
-                double ICLA = System.Math.Abs(cy.totlaleng - ApexLength);
-                double TotalLength = cy.totlaleng;
+                double ICD = cone.Radius;
+                double ICLA = System.Math.Abs(cone.totlaleng - ApexLength);
+                double TotalLength = cone.totlaleng;
 
 
                 List<PointXYZ> Profile = new List<PointXYZ>();
-                Profile.Add(cy.pt1);
-                Profile.Add(cy.pt4);
-                return GetRevolvedSolid(cy.AxisOfSymmetry, cy.ReferenceAxis, Profile, cy.conebase);
+                Profile.Add(cone.pt1);
+                Profile.Add(cone.pt4);
+                return GetRevolvedSolid(cone.AxisOfSymmetry, cone.ReferenceAxis, Profile, cone.conebase);
             }
 
             return null;
@@ -721,14 +721,14 @@ namespace IFCoutCommon
         /// Returns null when there are no sample points. The first sample is appended again so the
         /// polyline closes. The profile is revolved a full turn about local X at Center.
         /// </summary>
-        protected IfcRevolvedAreaSolid CreateSphere(IFCSphere cy)
+        protected IfcRevolvedAreaSolid CreateSphere(IFCSphere sphere)
         {
             try
             {
                 List<IfcCartesianPoint> pts = new List<IfcCartesianPoint>();
-                if (cy.SamplePoints.Count == 0)
+                if (sphere.SamplePoints.Count == 0)
                     return null;
-                foreach (PointXYZ pt in cy.SamplePoints)
+                foreach (PointXYZ pt in sphere.SamplePoints)
                 {
                     IfcCartesianPoint pp = null;
                     GetPointFromList(ref pp, new PointXYZ(pt.x, pt.y, pt.z));
@@ -738,27 +738,27 @@ namespace IFCoutCommon
 
 
                 IfcCartesianPoint pp1 = null;
-                GetPointFromList(ref pp1, new PointXYZ(cy.SamplePoints[0].x, cy.SamplePoints[0].y, cy.SamplePoints[0].z));
+                GetPointFromList(ref pp1, new PointXYZ(sphere.SamplePoints[0].x, sphere.SamplePoints[0].y, sphere.SamplePoints[0].z));
                 pts.Add(pp1);
                 IfcPolyline pline = new IfcPolyline(pts);
                 IfcArbitraryClosedProfileDef profLoopDef = new IfcArbitraryClosedProfileDef("pol2", pline);
                 IfcCartesianPoint pp2 = null;
-                GetPointFromList(ref pp2, new PointXYZ(cy.Center.x, cy.Center.y, cy.Center.z));
+                GetPointFromList(ref pp2, new PointXYZ(sphere.Center.x, sphere.Center.y, sphere.Center.z));
                 IfcAxis2Placement3D pl = new IfcAxis2Placement3D(pp2);
 
 
-                IfcAxis1Placement Origin = new IfcAxis1Placement(new IfcDirection(_db, 1, 0, 0));
-                return new IfcRevolvedAreaSolid(profLoopDef, pl, Origin, 2 * Math.PI);
+                IfcAxis1Placement revolveAxis = new IfcAxis1Placement(new IfcDirection(_db, 1, 0, 0));
+                return new IfcRevolvedAreaSolid(profLoopDef, pl, revolveAxis, 2 * Math.PI);
             }
             catch { return null; }
 
         }
 
-        protected IfcSolidModel DoSingleSphere(IFCSphere cy)
+        protected IfcSolidModel DoSingleSphere(IFCSphere sphere)
         {
             try
             {
-                IfcRevolvedAreaSolid revSolid = CreateSphere(cy);
+                IfcRevolvedAreaSolid revSolid = CreateSphere(sphere);
                 if (revSolid != null)
                     return revSolid;
 
@@ -783,9 +783,9 @@ namespace IFCoutCommon
             return null;
         }
 
-        protected void SetCircle(ref IfcCircle c1, CECurve cy)
+        protected void SetCircle(ref IfcCircle c1, CECurve curve)
         {
-            CECircle cir = cy as CECircle;
+            CECircle cir = curve as CECircle;
             if (cir != null)
             {
                 VectorXYZ nor = new VectorXYZ(cir.Normal.x, cir.Normal.y, cir.Normal.z);
@@ -800,17 +800,17 @@ namespace IFCoutCommon
             }
         }
 
-        protected void SetArc(ref IfcTrimmedCurve tc, CECurve cy)
+        protected void SetArc(ref IfcTrimmedCurve tc, CECurve curve)
         {
-            CEArc arc = cy as CEArc;
+            CEArc arc = curve as CEArc;
             if (arc != null)
             {
                 IfcCartesianPoint c = null;
                 GetPointFromList(ref c, new PointXYZ(arc.Pt1.x, arc.Pt1.y, arc.Pt1.z));
-                IfcAxis2Placement3D obj1 = new IfcAxis2Placement3D(c);
-                obj1.Axis = new IfcDirection(_db, arc.Normal.x, arc.Normal.y, arc.Normal.z);
-                IfcCircle cirR = new IfcCircle(obj1, arc.CalculatedRadius);
-                cirR.Position = obj1;
+                IfcAxis2Placement3D placement = new IfcAxis2Placement3D(c);
+                placement.Axis = new IfcDirection(_db, arc.Normal.x, arc.Normal.y, arc.Normal.z);
+                IfcCircle cirR = new IfcCircle(placement, arc.CalculatedRadius);
+                cirR.Position = placement;
                 IfcCartesianPoint sPt = null;
                 GetPointFromList(ref sPt, new PointXYZ(arc.Pt2.x, arc.Pt2.y, arc.Pt2.z));
                 IfcCartesianPoint ePt = null;
@@ -830,9 +830,9 @@ namespace IFCoutCommon
             }
         }
 
-        protected void SetEllipse(ref IfcEllipse c1, CECurve cy)
+        protected void SetEllipse(ref IfcEllipse c1, CECurve curve)
         {
-            CEEllipse ellipse = cy as CEEllipse;
+            CEEllipse ellipse = curve as CEEllipse;
             if (ellipse != null)
             {
                 VectorXYZ majo = new VectorXYZ(ellipse.MajorAxis.x, ellipse.MajorAxis.y, ellipse.MajorAxis.z);
@@ -890,33 +890,33 @@ namespace IFCoutCommon
 
         /// <summary>
         /// Revolves a circle of MinorRadius, placed MajorRadius out along the profile's Y, about
-        /// local X. The sweep angle is the negated cy.Angle.
+        /// local X. The sweep angle is the negated torus.Angle.
         /// </summary>
-        protected IfcRevolvedAreaSolid CreateTorus(IFCTorus cy)
+        protected IfcRevolvedAreaSolid CreateTorus(IFCTorus torus)
         {
-            double iMajorRadius = cy.MajorRadius;
-            double iMinorRadius = cy.MinorRadius;
-            PointXYZ Center = cy.Center;
-            VectorXYZ refAxis = cy.ReferenceAxis;
-            VectorXYZ axisOfSymetry = cy.AxisOfSymmetry;
+            double majorRadius = torus.MajorRadius;
+            double minorRadius = torus.MinorRadius;
+            PointXYZ Center = torus.Center;
+            VectorXYZ refAxis = torus.ReferenceAxis;
+            VectorXYZ axisOfSymetry = torus.AxisOfSymmetry;
             IfcCartesianPoint cntrpt = null;
             GetPointFromList(ref cntrpt, new PointXYZ(Center.x, Center.y, Center.z));
             IfcAxis2Placement3D mainAxis = new IfcAxis2Placement3D(cntrpt);
 
             mainAxis.Axis = new IfcDirection(_db, axisOfSymetry.x, axisOfSymetry.y, axisOfSymetry.z);
             mainAxis.RefDirection = new IfcDirection(_db, refAxis.x, refAxis.y, refAxis.z);
-            IfcCircle circle = new IfcCircle(mainAxis, iMajorRadius);
+            IfcCircle circle = new IfcCircle(mainAxis, majorRadius);
             circle.Position = mainAxis;
-            double angleFullRev = 0 - cy.Angle;
-            double profileRadius = iMajorRadius;
+            double sweepAngle = 0 - torus.Angle;
+            double profileRadius = majorRadius;
 
             // Angles between 1.5 and 1.58 are snapped to exactly π/2, so quarter bends are exact.
-            if (angleFullRev > 1.5 && angleFullRev < 1.58)
-                angleFullRev = 1.5707963267948966;
+            if (sweepAngle > 1.5 && sweepAngle < 1.58)
+                sweepAngle = 1.5707963267948966;
 
             // FullTorus overrides any angle with 2π.
-            if (cy.FullTorus)
-                angleFullRev = 2 * PI;
+            if (torus.FullTorus)
+                sweepAngle = 2 * PI;
 
 
 
@@ -930,12 +930,12 @@ namespace IFCoutCommon
             // mainAxis and circle do not reach the returned solid.
             IfcAxis2Placement3D ifcAxis2Placement3D = new IfcAxis2Placement3D(cntrpt1, ifcRefDirection, ifcDirection);
 
-            IfcCircleProfileDef ifcSweptDiskSolid = new IfcCircleProfileDef(_db, "Default", iMinorRadius);
+            IfcCircleProfileDef circleProfile = new IfcCircleProfileDef(_db, "Default", minorRadius);
             IfcAxis2Placement2D profilePlace = new IfcAxis2Placement2D(new IfcCartesianPoint(_db, Prec(0f), Prec(profileRadius)));
             profilePlace.RefDirection = new IfcDirection(_db, 1d, 0d);
-            ifcSweptDiskSolid.Position = profilePlace;
-            IfcAxis1Placement Origin = new IfcAxis1Placement(new IfcDirection(_db, 1, 0, 0));
-            return new IfcRevolvedAreaSolid(ifcSweptDiskSolid, ifcAxis2Placement3D, Origin, angleFullRev);
+            circleProfile.Position = profilePlace;
+            IfcAxis1Placement revolveAxis = new IfcAxis1Placement(new IfcDirection(_db, 1, 0, 0));
+            return new IfcRevolvedAreaSolid(circleProfile, ifcAxis2Placement3D, revolveAxis, sweepAngle);
         }
 
         /// <summary>
@@ -973,8 +973,8 @@ namespace IFCoutCommon
                     trans = trans / 100;
                 IfcSurfaceStyleRendering IfcTransRendering = new IfcSurfaceStyleRendering(new IfcColourRgb(_db, _brepSimpleClone.RED / 255d, _brepSimpleClone.GREEN / 255d, _brepSimpleClone.BLUE / 255d));
                 IfcTransRendering.Transparency = trans;
-                var _laggingSectionSurfaceStyle = new IfcSurfaceStyle(IfcTransRendering);
-                var _styledItem = new IfcStyledItem(model, _laggingSectionSurfaceStyle);
+                var surfaceStyle = new IfcSurfaceStyle(IfcTransRendering);
+                var styledItem = new IfcStyledItem(model, surfaceStyle);
                 isInsulation = true;
                 // Insulation that is not flagged transparent is renamed "Insulation", which
                 // changes the property set name written later by SetProperties(IfcElement).
@@ -985,17 +985,17 @@ namespace IFCoutCommon
             {
 
 
-                var _laggingSectionSurfaceStyle = new IfcSurfaceStyle(
+                var surfaceStyle = new IfcSurfaceStyle(
                     new IfcSurfaceStyleRendering(
                     new IfcColourRgb(_db, _currentPart.Red / 255d, _currentPart.Green / 255d, _currentPart.Blue / 255d)));
-                var _styledItem = new IfcStyledItem(model, _laggingSectionSurfaceStyle);
+                var styledItem = new IfcStyledItem(model, surfaceStyle);
                 isInsulation = false;
             }
         }
 
-        protected void SetLine(ref IfcPolyline pl, CECurve cy)
+        protected void SetLine(ref IfcPolyline pl, CECurve curve)
         {
-            CELine lin = cy as CELine;
+            CELine lin = curve as CELine;
             if (lin != null)
             {
 
