@@ -482,11 +482,7 @@ namespace IFCoutCommon
         {
             try
             {
-                IfcRevolvedAreaSolid revSolid = CreateTorus(torus);
-                if (revSolid != null)
-                    return revSolid;
-
-                return null;
+                return CreateTorus(torus);
             }
             catch
             {
@@ -498,11 +494,7 @@ namespace IFCoutCommon
         {
             try
             {
-                IfcRevolvedAreaSolid revSolid = CreateCone(cone);
-                if (revSolid != null)
-                    return revSolid;
-
-                return null;
+                return CreateCone(cone);
             }
             catch
             {
@@ -593,7 +585,6 @@ namespace IFCoutCommon
                     mult.Add(iVal);
                     iVal = 0;
                 }
-                double val = initial.StartPt.DistanceTo(initial.EndPt);
 
                 IfcCartesianPoint start = null;
                 GetPointFromList(ref start, new PointXYZ(initial.StartPt.x, initial.StartPt.y, initial.StartPt.z));
@@ -690,24 +681,11 @@ namespace IFCoutCommon
         /// </summary>
         protected IfcRevolvedAreaSolid CreateCone(IFCCone cone)
         {
-            PointXYZ baseCenter = cone.BaseCenter;
             double coneLength = cone.Length;
 
 
             if (Math.Abs(coneLength) > 1)
             {
-                PointXYZ apex = cone.pt1;
-
-                double ApexLength = cone.apexLength;
-                double HalfAngle = cone.HalfAngle;
-
-                // These intermediate values are computed but do not feed the profile.
-                double ICBR = System.Math.Tan(HalfAngle) * ApexLength;
-                double ICD = cone.Radius;
-                double ICLA = System.Math.Abs(cone.totlaleng - ApexLength);
-                double TotalLength = cone.totlaleng;
-
-
                 List<PointXYZ> Profile = new List<PointXYZ>();
                 Profile.Add(cone.pt1);
                 Profile.Add(cone.pt4);
@@ -758,11 +736,7 @@ namespace IFCoutCommon
         {
             try
             {
-                IfcRevolvedAreaSolid revSolid = CreateSphere(sphere);
-                if (revSolid != null)
-                    return revSolid;
-
-                return null;
+                return CreateSphere(sphere);
             }
             catch
             {
@@ -855,12 +829,7 @@ namespace IFCoutCommon
             {
 
 
-                IfcSolidModel scyl = CreateCylinder(cy);
-
-                if (scyl != null)
-                    return scyl;
-
-                return null;
+                return CreateCylinder(cy);
 
             }
             catch
@@ -1079,7 +1048,6 @@ namespace IFCoutCommon
             {
                 List<PointXYZ> zpt = tesel._AllPoints[zz];
                 List<IfcCartesianPoint> cptes = new List<IfcCartesianPoint>();
-                int uu = zpt.Count;
                 for (int iv = 0; iv < zpt.Count; iv++)
                 {
                     PointXYZ tpt = zpt[iv];
@@ -1105,7 +1073,6 @@ namespace IFCoutCommon
             {
                 List<PointXYZ> zpt = tesel._AllPoints[zz];
                 List<IfcCartesianPoint> cptes = new List<IfcCartesianPoint>();
-                int uu = zpt.Count;
                 bool bProceed = true;
                 for (int iv = 0; iv < zpt.Count; iv++)
                 {
@@ -1114,7 +1081,6 @@ namespace IFCoutCommon
                     GetPointFromList(ref cpos, new PointXYZ(tpt.x, tpt.y, tpt.z));
                     cptes.Add(cpos);
                 }
-                uu = zpt.Count;
                 if (bProceed && zpt.Count == 3)
                 {
                     IfcFace ifcfvert = new IfcFace(new IfcFaceOuterBound(new IfcPolyLoop(cptes), true));
@@ -1132,8 +1098,6 @@ namespace IFCoutCommon
             try
             {
 
-
-                string pname = _currentPart.PnPClassName;
 
                 IfcPropertySet pset = new IfcPropertySet(_db, tag);
 

@@ -124,8 +124,6 @@ namespace IFCoutCommon
         /// </summary>
         internal void CreateHatch(BrepSimpleClone brepSimpleClone)
         {
-            var IFCPointList = new List<IfcCartesianPoint>();
-
             var curveList = new List<IfcGeometricSetSelect>();
             
             foreach (var cv in brepSimpleClone._curves)
@@ -502,7 +500,6 @@ namespace IFCoutCommon
             var pl = new IfcCartesianPointList3D(_db, tupleCoord);   // 3D Coordinates
 
 
-            var ifcPolygonFaceList = new List<IfcIndexedPolygonalFace>();
             // Only the first three indices of each face are used, so every face must be a
             // triangle. Extra indices would be dropped.
             foreach(var f in  fl)
@@ -676,7 +673,7 @@ namespace IFCoutCommon
                     else if (Cylinders.Count == 2)
                     {
                         IfcBooleanResult boolRssult = new IfcBooleanResult(GeometryGym.Ifc.IfcBooleanOperator.UNION,
-                            (IfcBooleanOperand)Cylinders[0], (IfcBooleanOperand)Cylinders[1]);
+                            Cylinders[0], Cylinders[1]);
 
                         AddShape(boolRssult, SolidModel);
                     }
@@ -684,12 +681,12 @@ namespace IFCoutCommon
                     {
 
                         IfcBooleanResult boolRssult = new IfcBooleanResult(GeometryGym.Ifc.IfcBooleanOperator.UNION,
-                            (IfcBooleanOperand)Cylinders[0], (IfcBooleanOperand)Cylinders[1]);
+                            Cylinders[0], Cylinders[1]);
 
                         for (var i = 2; i < Cylinders.Count; i++)
                         {
                             boolRssult = new IfcBooleanResult(GeometryGym.Ifc.IfcBooleanOperator.UNION,
-                               (IfcBooleanOperand)boolRssult, (IfcBooleanOperand)Cylinders[i]);
+                               boolRssult, Cylinders[i]);
                         }
 
                         AddShape(boolRssult, SolidModel);

@@ -159,7 +159,6 @@ namespace IFCoutCommon
                 {
                     IfcBooleanResult boolean = null;
                     int nUnion = 0;
-                    List<PointXYZ> multipointsInPlane = new List<PointXYZ>();
                     foreach (Feature item in _currentPart.Features)
                     {
                         if (item.IsHole) // Circle
@@ -270,7 +269,6 @@ namespace IFCoutCommon
             if (brepSimpleClone._Multiplanes.Count > 0)
             {
                 int it = 0;
-                List<IfcShell> shells = new List<IfcShell>();
                 try
                 {
                     foreach (var cols in brepSimpleClone._Multiplanes)
@@ -300,7 +298,6 @@ namespace IFCoutCommon
             {
                 try
                 {
-                    List<IfcShell> shells = new List<IfcShell>();
                     cartpts = new List<IfcCartesianPoint>();
                     AllPointsIndexes = new List<int>();
                     // The single-plane shell always reads point list 0.
@@ -1455,7 +1452,6 @@ namespace IFCoutCommon
                     }
                     List<Tuple<int, int, int>> lstIndices = new List<Tuple<int, int, int>>();
                     IfcCartesianPointList3D lst = new IfcCartesianPointList3D(_db, lstTriangles);
-                    List<IfcIndexedPolygonalFace> faces = new List<IfcIndexedPolygonalFace>();
                     // Only the first three indices of each face are read, so every face is treated
                     // as a triangle.
                     foreach (int[] item in indexes1)
@@ -1523,7 +1519,6 @@ namespace IFCoutCommon
             // triangle.
             List<Tuple<int, int, int>> lstIndices = new List<Tuple<int, int, int>>();
             IfcCartesianPointList3D lst = new IfcCartesianPointList3D(_db, lstTriangles);
-            List<IfcIndexedPolygonalFace> faces = new List<IfcIndexedPolygonalFace>();
             foreach (int[] item in indexes)
             {
                 var it = new Tuple<int, int, int>(item[0], item[1], item[2]);
