@@ -153,9 +153,9 @@ namespace IFCoutCommon
                             {
                                 var colour = new IfcColourRgb(_db, brepSimpleClone.RED / 255.0,
                                     brepSimpleClone.GREEN / 255.0, brepSimpleClone.BLUE / 255.0);
-                                var bbShapecColRGB = new IfcCurveStyle(_db);
-                                bbShapecColRGB.CurveColour = colour;
-                                new IfcStyledItem(iCurve, bbShapecColRGB);
+                                var curveStyle = new IfcCurveStyle(_db);
+                                curveStyle.CurveColour = colour;
+                                new IfcStyledItem(iCurve, curveStyle);
                             }
                         }
                         curveList.Add(iCurve);
@@ -172,14 +172,14 @@ namespace IFCoutCommon
             // are used as given.
             var localPlacement =
             new IfcLocalPlacement(new IfcAxis2Placement3D(new IfcCartesianPoint(_db, 0, 0, 0)));
-            var pline = new IfcShapeRepresentation(ifcGeometricSet, ShapeRepresentationType.GeometricSet)
+            var shapeRep = new IfcShapeRepresentation(ifcGeometricSet, ShapeRepresentationType.GeometricSet)
             {
                 RepresentationType = "Curve3D",
                 RepresentationIdentifier = "Body"
             };
             // This replaces ShapeArray, so any shapes collected earlier for the current part are
             // no longer in it.
-            ShapeArray = new List<IfcShapeRepresentation> { pline};
+            ShapeArray = new List<IfcShapeRepresentation> { shapeRep};
 
 
             _rep = new IfcProductDefinitionShape(ShapeArray);
@@ -496,7 +496,7 @@ namespace IFCoutCommon
                 tupleCoord.Add(new Tuple<double, double, double>(pt.x, pt.y, pt.z));
             }
 
-            var tupleTrianglles = new List<Tuple<int,int, int>>();
+            var tupleTriangles = new List<Tuple<int,int, int>>();
             var pl = new IfcCartesianPointList3D(_db, tupleCoord);   // 3D Coordinates
 
 
@@ -504,9 +504,9 @@ namespace IFCoutCommon
             // triangle. Extra indices would be dropped.
             foreach(var f in  fl)
             {
-                tupleTrianglles.Add(new Tuple<int, int, int>(f[0], f[1], f[2]));
+                tupleTriangles.Add(new Tuple<int, int, int>(f[0], f[1], f[2]));
             }
-            var tess= new IfcTriangulatedFaceSet(pl, tupleTrianglles);
+            var tess= new IfcTriangulatedFaceSet(pl, tupleTriangles);
             // Marked open because the merged facets are not known to form a closed volume.
             tess.Closed = false;
             AddShape(tess, "Tessellation");
@@ -672,24 +672,24 @@ namespace IFCoutCommon
                     }
                     else if (Cylinders.Count == 2)
                     {
-                        IfcBooleanResult boolRssult = new IfcBooleanResult(GeometryGym.Ifc.IfcBooleanOperator.UNION,
+                        IfcBooleanResult boolResult = new IfcBooleanResult(GeometryGym.Ifc.IfcBooleanOperator.UNION,
                             Cylinders[0], Cylinders[1]);
 
-                        AddShape(boolRssult, SolidModel);
+                        AddShape(boolResult, SolidModel);
                     }
                     else if (Cylinders.Count > 2)
                     {
 
-                        IfcBooleanResult boolRssult = new IfcBooleanResult(GeometryGym.Ifc.IfcBooleanOperator.UNION,
+                        IfcBooleanResult boolResult = new IfcBooleanResult(GeometryGym.Ifc.IfcBooleanOperator.UNION,
                             Cylinders[0], Cylinders[1]);
 
                         for (var i = 2; i < Cylinders.Count; i++)
                         {
-                            boolRssult = new IfcBooleanResult(GeometryGym.Ifc.IfcBooleanOperator.UNION,
-                               boolRssult, Cylinders[i]);
+                            boolResult = new IfcBooleanResult(GeometryGym.Ifc.IfcBooleanOperator.UNION,
+                               boolResult, Cylinders[i]);
                         }
 
-                        AddShape(boolRssult, SolidModel);
+                        AddShape(boolResult, SolidModel);
                     }
                 }
             }
@@ -877,7 +877,7 @@ namespace IFCoutCommon
                 // (0,1), (2,3), (4,0).
                 if (_brepSimpleClone._externalSurfaces.Count > 0)
                 {
-                    var IFCPointList = new List< IfcPolyline>();
+                    var gridLines = new List< IfcPolyline>();
                     foreach (var surface in _brepSimpleClone._externalSurfaces)
                     {
                         for (int i = 0; i < surface._points.Count; i += 2)
@@ -893,10 +893,10 @@ namespace IFCoutCommon
 
                             var pline = new IfcPolyline(cpt, cpt1);
 
-                            IFCPointList.Add(pline);
+                            gridLines.Add(pline);
                         }
                     }
-                    var geom = new IfcGeometricCurveSet(IFCPointList);
+                    var geom = new IfcGeometricCurveSet(gridLines);
                     AddShape(geom, "GRID");
                 }
                 else
