@@ -456,7 +456,7 @@ namespace IFCoutCommon
         /// Mode 0 uses IfcUtils. Any other mode uses IfcUtils_ADVS, which also takes the project,
         /// building and storey names.
         /// </summary>
-        internal void Set(int imode, ReleaseVersion release, string sFile, bool bShowColor, string ProjectName, string BuildingName, string SoreyName)
+        internal void Set(int imode, ReleaseVersion release, string sFile, bool bShowColor, string ProjectName, string BuildingName, string StoreyName)
         {
             _imode = imode;
             _sFile = sFile;
@@ -467,7 +467,7 @@ namespace IFCoutCommon
             }
             else
             {
-                _IfcUtils_ADVS = new IfcUtils_ADVS(_ReleaseVersion, _sFile, bShowColor, ProjectName, BuildingName, SoreyName);
+                _IfcUtils_ADVS = new IfcUtils_ADVS(_ReleaseVersion, _sFile, bShowColor, ProjectName, BuildingName, StoreyName);
             }
 
 

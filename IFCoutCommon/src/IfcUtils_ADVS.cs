@@ -19,7 +19,7 @@ namespace IFCoutCommon
         /// default: the file name, Structure 0, or Default Storey.
         /// </summary>
         internal IfcUtils_ADVS(ReleaseVersion release, string _sFile,
-                              bool bShowColor, string ProjectName, string BuildingName, string SoreyName)
+                              bool bShowColor, string ProjectName, string BuildingName, string StoreyName)
         {
             m_bShowColor = bShowColor;
             _ReleaseVersion = release;
@@ -33,12 +33,12 @@ namespace IFCoutCommon
                 sProjectName = Path.GetFileNameWithoutExtension(_sFile);
             }
 
-            string sBuildngName = BuildingName;
-            if (sBuildngName.Trim().Length == 0)
+            string sBuildingName = BuildingName;
+            if (sBuildingName.Trim().Length == 0)
             {
-                sBuildngName = "Structure 0";
+                sBuildingName = "Structure 0";
             }
-            _building = new IfcBuilding(_db, sBuildngName);
+            _building = new IfcBuilding(_db, sBuildingName);
             _db.Factory.ApplicationVersion = CurrentVersion;
             _db.Factory.ApplicationFullName = "IFCoutCommon";
             _db.Factory.Organization = new IfcOrganization(_db, "Harbor Geometry Works");
@@ -70,12 +70,12 @@ namespace IFCoutCommon
                 _project = new IfcProject(_building, sProjectName, IfcUnitAssignment.Length.MILLI);
             }
 
-            string sSoreyName = SoreyName;
-            if (sSoreyName.Trim().Length == 0)
+            string sStoreyName = StoreyName;
+            if (sStoreyName.Trim().Length == 0)
             {
-                sSoreyName = "Default Storey";
+                sStoreyName = "Default Storey";
             }
-            _storey = new IfcBuildingStorey(_building, sSoreyName, 0);
+            _storey = new IfcBuildingStorey(_building, sStoreyName, 0);
             // Elements created later are contained in this storey through this relation.
             _containment = new IfcRelContainedInSpatialStructure(_storey);
             sFile = _sFile;
@@ -106,7 +106,7 @@ namespace IFCoutCommon
         /// Collects faces from the planes into a closed shell. A plane that throws is skipped, so
         /// the shell may miss faces.
         /// </summary>
-        private void DoOneShell1(List<IFCFlatPlane> planes, ref IfcClosedShell shell)
+        private void DoOneClosedShell(List<IFCFlatPlane> planes, ref IfcClosedShell shell)
         {
             List<IfcFace> faces = new List<IfcFace>();
             foreach (IFCFlatPlane item in planes)
@@ -124,7 +124,7 @@ namespace IFCoutCommon
         }
 
         /// <summary>
-        /// Does the same as DoOneShell1 but wraps the shell in a faceted brep.
+        /// Does the same as DoOneClosedShell but wraps the shell in a faceted brep.
         /// </summary>
         private void DoOneShell(List<IFCFlatPlane> planes, ref IfcFacetedBrep model)
         {
@@ -158,7 +158,7 @@ namespace IFCoutCommon
                 if (_currentPart.Features.Count > 0)
                 {
                     IfcBooleanResult boolean = null;
-                    int nUnion = 0;
+                    int nCuts = 0;
                     foreach (Feature item in _currentPart.Features)
                     {
                         if (item.IsHole) // Circle
@@ -169,22 +169,22 @@ namespace IFCoutCommon
                                     new Tuple<double, double, double>(item.EndPt.x, item.EndPt.y,item.EndPt.z)
                             };
 
-                            IfcSolidModel model1 = null;
+                            IfcSolidModel holeSolid = null;
                             // The swept disk radius is half of HoleDimOrXDist, so a value of 18
                             // gives a radius of 9.
-                            model1 = new IfcSweptDiskSolid(new IfcPolyline(_db, points), item.HoleDimOrXDist * 0.5);
+                            holeSolid = new IfcSweptDiskSolid(new IfcPolyline(_db, points), item.HoleDimOrXDist * 0.5);
                             // The first cut is taken from the base model. Each later cut is taken
                             // from the running result, so three holes give ((model - h1) - h2) -
                             // h3.
-                            if (nUnion == 0)
+                            if (nCuts == 0)
                             {
-                                boolean = new IfcBooleanResult(IfcBooleanOperator.DIFFERENCE, model, model1);
+                                boolean = new IfcBooleanResult(IfcBooleanOperator.DIFFERENCE, model, holeSolid);
                             }
                             else
                             {
-                                boolean = new IfcBooleanResult(IfcBooleanOperator.DIFFERENCE, boolean, model1);
+                                boolean = new IfcBooleanResult(IfcBooleanOperator.DIFFERENCE, boolean, holeSolid);
                             }
-                            nUnion++;
+                            nCuts++;
                         }
                         else
                         {
@@ -207,7 +207,7 @@ namespace IFCoutCommon
                                 new IfcDirection(_db, item.Normal.x, item.Normal.y, item.Normal.z), depth);
                             // Outline openings share the counter with round holes, so they chain
                             // into the same difference tree in feature order.
-                            if (nUnion == 0)
+                            if (nCuts == 0)
                             {
                                 boolean = new IfcBooleanResult(IfcBooleanOperator.DIFFERENCE, model, extrude);
                             }
@@ -215,12 +215,12 @@ namespace IFCoutCommon
                             {
                                 boolean = new IfcBooleanResult(IfcBooleanOperator.DIFFERENCE, boolean, extrude);
                             }
-                            nUnion++;
+                            nCuts++;
                         }
                     }
                     // When no feature produced a cut, the uncut model is added instead, so the
                     // part still gets a body.
-                    if (nUnion > 0 && boolean != null)
+                    if (nCuts > 0 && boolean != null)
                     {
                          AddShape(boolean, SolidModel);
                     }
@@ -303,7 +303,7 @@ namespace IFCoutCommon
                     // The single-plane shell always reads point list 0.
                     CreateAllPoints(0);
                     IfcClosedShell shell = null;
-                    DoOneShell1(brepSimpleClone._planes, ref shell);
+                    DoOneClosedShell(brepSimpleClone._planes, ref shell);
                     if (shell != null)
                     {
                         IfcFacetedBrep modelshell = new IfcFacetedBrep(shell);
@@ -349,12 +349,12 @@ namespace IFCoutCommon
                                     new Tuple<double, double>(fe.EndPt.x, fe.EndPt.y)
                             };
 
-            IfcIndexedPolyCurve polline = new IfcIndexedPolyCurve(new IfcCartesianPointList2D(_db, points));
+            IfcIndexedPolyCurve polyline = new IfcIndexedPolyCurve(new IfcCartesianPointList2D(_db, points));
             // The axis tag is used both as the axis name and as the AxisTag. The sense is fixed to
             // false.
-            var uAxis1 = new IfcGridAxis(fe.Tag1, polline, false);
-            uAxis1.AxisTag = fe.Tag1;
-            uAxes.Add(uAxis1);
+            var axis = new IfcGridAxis(fe.Tag1, polyline, false);
+            axis.AxisTag = fe.Tag1;
+            uAxes.Add(axis);
         }
 
         /// <summary>
@@ -429,8 +429,8 @@ namespace IFCoutCommon
                                     IfcCartesianPoint cpt2 = null;
                                     GetPointFromList(ref cpt2,
                                                       new PointXYZ(cvline.EndPt.x, cvline.EndPt.y, cvline.EndPt.z));
-                                    IfcPolyline _circ = new IfcPolyline(cpt1, cpt2);
-                                    AddShape(_circ, "Curve3D");
+                                    IfcPolyline _line = new IfcPolyline(cpt1, cpt2);
+                                    AddShape(_line, "Curve3D");
                                 }
                             }
                             else if (cvitem is CECircle)
@@ -484,8 +484,8 @@ namespace IFCoutCommon
                                         GetPointFromList(ref cpt2,
                                                           new PointXYZ(cvline.EndPt.x, cvline.EndPt.y, cvline.EndPt.z));
 
-                                        IfcPolyline _circ = new IfcPolyline(cpt1, cpt2);
-                                        AddShape(_circ, "Curve3D");
+                                        IfcPolyline _line = new IfcPolyline(cpt1, cpt2);
+                                        AddShape(_line, "Curve3D");
                                     }
                                 }
                             }
@@ -761,13 +761,13 @@ namespace IFCoutCommon
                         IfcFaceBound ifcBound = new IfcFaceBound(new IfcPolyLoop(holecpts), true);
                         faceBounds.Add(ifcBound);
                     }
-                    IfcFace focee = new IfcFace(faceBounds);
-                    faces.Add(focee);
+                    IfcFace face = new IfcFace(faceBounds);
+                    faces.Add(face);
                 }
                 else
                 {
-                    IfcFace focee = new IfcFace(bound);
-                    faces.Add(focee);
+                    IfcFace face = new IfcFace(bound);
+                    faces.Add(face);
                 }
             }
         }
@@ -1226,10 +1226,10 @@ namespace IFCoutCommon
                 }
                 else if (_currentPart.PnPClassName.ToUpper().StartsWith("ASTBOLT"))
                 {
-                    IfcMechanicalFastener ifcBeam = new IfcMechanicalFastener(_storey, null, _rep);
-                    ifcBeam.Name = _currentPart.ExtendedType;
-                    ifcBeam.PredefinedType = IfcMechanicalFastenerTypeEnum.BOLT;
-                    SetProperties(ifcBeam, "BOLT");
+                    IfcMechanicalFastener ifcBolt = new IfcMechanicalFastener(_storey, null, _rep);
+                    ifcBolt.Name = _currentPart.ExtendedType;
+                    ifcBolt.PredefinedType = IfcMechanicalFastenerTypeEnum.BOLT;
+                    SetProperties(ifcBolt, "BOLT");
                     _iCounter++;
                 }
                 else if (_currentPart.PnPClassName.ToUpper().Equals("ASTANCHOR"))
@@ -1238,17 +1238,17 @@ namespace IFCoutCommon
                     // Later releases use ANCHORBOLT named from RoleDescription.
                     if (_ReleaseVersion == ReleaseVersion.IFC2x3)
                     {
-                        IfcMechanicalFastener ifcBeam = new IfcMechanicalFastener(_storey, null, _rep);
-                        ifcBeam.Name = _currentPart.ExtendedType;
-                        ifcBeam.PredefinedType = IfcMechanicalFastenerTypeEnum.BOLT;
-                        SetProperties(ifcBeam, "BOLT");
+                        IfcMechanicalFastener ifcBolt = new IfcMechanicalFastener(_storey, null, _rep);
+                        ifcBolt.Name = _currentPart.ExtendedType;
+                        ifcBolt.PredefinedType = IfcMechanicalFastenerTypeEnum.BOLT;
+                        SetProperties(ifcBolt, "BOLT");
                     }
                     else
                     {
-                        IfcMechanicalFastener ifcBeam = new IfcMechanicalFastener(_storey, null, _rep);
-                        ifcBeam.Name = _currentPart.RoleDescription;
-                        ifcBeam.PredefinedType = IfcMechanicalFastenerTypeEnum.ANCHORBOLT;
-                        SetProperties(ifcBeam, "ANCHORBOLT");
+                        IfcMechanicalFastener ifcBolt = new IfcMechanicalFastener(_storey, null, _rep);
+                        ifcBolt.Name = _currentPart.RoleDescription;
+                        ifcBolt.PredefinedType = IfcMechanicalFastenerTypeEnum.ANCHORBOLT;
+                        SetProperties(ifcBolt, "ANCHORBOLT");
                     }
 
                     _iCounter++;
@@ -1445,13 +1445,13 @@ namespace IFCoutCommon
                     {
                         return;
                     }
-                    var lstTriangles = new List<Tuple<double, double, double>>();
+                    var lstCoords = new List<Tuple<double, double, double>>();
                     foreach (PointXYZ pt in results1)
                     {
-                        lstTriangles.Add(new Tuple<double, double, double>(pt.x, pt.y, pt.z));
+                        lstCoords.Add(new Tuple<double, double, double>(pt.x, pt.y, pt.z));
                     }
                     List<Tuple<int, int, int>> lstIndices = new List<Tuple<int, int, int>>();
-                    IfcCartesianPointList3D lst = new IfcCartesianPointList3D(_db, lstTriangles);
+                    IfcCartesianPointList3D lst = new IfcCartesianPointList3D(_db, lstCoords);
                     // Only the first three indices of each face are read, so every face is treated
                     // as a triangle.
                     foreach (int[] item in indexes1)
@@ -1476,12 +1476,12 @@ namespace IFCoutCommon
         {
             var results = result.Vertices;
             var indexes = result.Faces;
-            var lstTriangles = new List<Tuple<double, double, double>>();
+            var lstCoords = new List<Tuple<double, double, double>>();
             foreach (PointXYZ pt in results)
             {
-                lstTriangles.Add(new Tuple<double, double, double>(pt.x, pt.y, pt.z));
+                lstCoords.Add(new Tuple<double, double, double>(pt.x, pt.y, pt.z));
             }
-            IfcCartesianPointList3D lst = new IfcCartesianPointList3D(_db, lstTriangles);
+            IfcCartesianPointList3D lst = new IfcCartesianPointList3D(_db, lstCoords);
             List<IfcIndexedPolygonalFace> faces = new List<IfcIndexedPolygonalFace>();
             foreach (int[] item in indexes)
             {
@@ -1490,7 +1490,7 @@ namespace IFCoutCommon
                 {
                     // An index larger than the vertex count abandons the whole shape. No face set
                     // is added for this mesh at all.
-                    if (j > lstTriangles.Count)
+                    if (j > lstCoords.Count)
                     {
                         return;
                     }
@@ -1510,15 +1510,15 @@ namespace IFCoutCommon
         {
             var results = result.Vertices;
             var indexes = result.Faces;
-            var lstTriangles = new List<Tuple<double, double, double>>();
+            var lstCoords = new List<Tuple<double, double, double>>();
             foreach (PointXYZ pt in results)
             {
-                lstTriangles.Add(new Tuple<double, double, double>(pt.x, pt.y, pt.z));
+                lstCoords.Add(new Tuple<double, double, double>(pt.x, pt.y, pt.z));
             }
             // Only the first three indices of each face are read, so every face is treated as a
             // triangle.
             List<Tuple<int, int, int>> lstIndices = new List<Tuple<int, int, int>>();
-            IfcCartesianPointList3D lst = new IfcCartesianPointList3D(_db, lstTriangles);
+            IfcCartesianPointList3D lst = new IfcCartesianPointList3D(_db, lstCoords);
             foreach (int[] item in indexes)
             {
                 var it = new Tuple<int, int, int>(item[0], item[1], item[2]);
