@@ -11,12 +11,12 @@ namespace IfcCustomProps
     }
 
     /// <summary>
-    /// A property-set template: the set Name, the tag it applies to (OrignalName, or "ALL") and
+    /// A property-set template: the set Name, the tag it applies to (OriginalName, or "ALL") and
     /// the properties it takes.
     /// </summary>
     internal class CustomizedProps
     {
-        internal string Name = "", OrignalName = "";
+        internal string Name = "", OriginalName = "";
         internal List<PropData> _PropData = new List<PropData>();
         internal List<IfcPropertySet> groupProps = new List<IfcPropertySet>();
     }

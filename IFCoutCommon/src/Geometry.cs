@@ -101,7 +101,7 @@ namespace IFCoutCommon
     internal class IFCCone
     {
         internal PointXYZ BaseCenter, pt1, pt4, conebase;
-        internal double Length, apexLength, HalfAngle, Radius, totlaleng;
+        internal double Length, apexLength, HalfAngle, Radius, totalLength;
         internal VectorXYZ AxisOfSymmetry, ReferenceAxis;
         internal bool bIsVoid;
     }
@@ -129,7 +129,7 @@ namespace IFCoutCommon
     internal class IFCNurbSurface
     {
         internal List<IFCNurbCurve> nurbCurves = new List<IFCNurbCurve>();
-        internal List<CEArc> arcleCurves = new List<CEArc>();
+        internal List<CEArc> arcCurves = new List<CEArc>();
         internal List<CECircle> circleCurves = new List<CECircle>();
         internal List<CELine> lineCurves = new List<CELine>();
     }

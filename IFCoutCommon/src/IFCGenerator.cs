@@ -599,7 +599,7 @@ namespace IFCoutCommon
             }
 
 
-            foreach (CEArc arc in ns.arcleCurves)
+            foreach (CEArc arc in ns.arcCurves)
             {
                 IfcCartesianPoint center = null;
                 GetPointFromList(ref center, new PointXYZ(arc.Pt1.x, arc.Pt1.y, arc.Pt1.z));
@@ -1160,7 +1160,7 @@ namespace IFCoutCommon
         }
 
         /// <summary>
-        /// A template whose OrignalName is "ALL" applies to every tag. Otherwise the tag must match
+        /// A template whose OriginalName is "ALL" applies to every tag. Otherwise the tag must match
         /// case-insensitively. Templates with no property data are skipped, so no empty sets are
         /// written.
         /// </summary>
@@ -1171,7 +1171,7 @@ namespace IFCoutCommon
             {
                 if (cpTemplate._PropData.Count == 0)
                     continue;
-                if (cpTemplate.OrignalName.Equals("ALL"))
+                if (cpTemplate.OriginalName.Equals("ALL"))
                 {
                     ipropNorm = new IfcPropertySet(_db, cpTemplate.Name);
                     ipropNorm.Guid = System.Guid.NewGuid();
@@ -1179,7 +1179,7 @@ namespace IFCoutCommon
                     AddCustomProps(cpTemplate._PropData, ipropNorm);
                     IfcRelDefinesByProperties prop1 = new IfcRelDefinesByProperties(ps, ipropNorm);
                 }
-                else if (tag.ToUpper().Equals((cpTemplate.OrignalName.ToUpper())))
+                else if (tag.ToUpper().Equals((cpTemplate.OriginalName.ToUpper())))
                 {
                     ipropNorm = new IfcPropertySet(_db, cpTemplate.Name);
                     ipropNorm.Guid = System.Guid.NewGuid();
@@ -1193,7 +1193,7 @@ namespace IFCoutCommon
         }
 
         /// <summary>
-        /// The steel variant ignores OrignalName and writes every non-empty template for every tag.
+        /// The steel variant ignores OriginalName and writes every non-empty template for every tag.
         /// </summary>
         private void SetComponentSpecificProp_Steel(IfcElement ps, string tag)
         {

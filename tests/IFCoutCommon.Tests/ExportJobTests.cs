@@ -111,7 +111,7 @@ namespace IFCoutCommon.Tests
             if (mode == "xdata")
                 p.XDATAListCol.Add(new XDATAList { AppName = "APP", PropValues = { "SIZE=50", "PLAIN" } });
             CustomizedProps Template(string name, string tag, params string[] props) =>
-                new CustomizedProps { Name = name, OrignalName = tag, _PropData = props.Select(n => new PropData { ModifiedProperty = n }).ToList() };
+                new CustomizedProps { Name = name, OriginalName = tag, _PropData = props.Select(n => new PropData { ModifiedProperty = n }).ToList() };
 
             IfcFile f = Run(0, w =>
             {
