@@ -55,11 +55,11 @@ namespace IFCoutCommon
         protected const string CurrentVersion = "IFCout / IFCout Cloud version 2025.02.19";
         private string _sFile = "";
 
-        protected bool _SetUsecustomProps = false;
+        protected bool _bUseCustomProps = false;
         private bool _bExportWithValueOnly = false;
         protected bool _bExportLayer = false;
         private ExportedPropertyMode _ExportedPropertyMode = ExportedPropertyMode.Grouped;
-        private bool bSP = false;
+        private bool bSpecialPart = false;
 
         protected double PI = Math.PI;
 
@@ -131,7 +131,7 @@ namespace IFCoutCommon
 
         internal void SetUsecustomProps(bool b)
         {
-            _SetUsecustomProps = b;
+            _bUseCustomProps = b;
         }
 
         internal void SetExportLayer(bool b)
@@ -329,7 +329,7 @@ namespace IFCoutCommon
         /// Some tag and property pairs also overwrite the element's Name. Later matches win because
         /// the loop runs in property order.
         /// </summary>
-        private void AddAllProps(IfcPropertySet iprop, string tag, IfcElement ps, bool bSP)
+        private void AddAllProps(IfcPropertySet iprop, string tag, IfcElement ps, bool bSpecialPart)
         {
             for (int i = 0; i < _currentPart.PropNames.Count; i++)
             {
@@ -350,7 +350,7 @@ namespace IFCoutCommon
                     if (val.Length > 150)
                         val = _currentPart.PropValues[i].Substring(0, 149);
 
-                    if (bSP && prop.ToUpper().Equals("BLOCK NAME"))
+                    if (bSpecialPart && prop.ToUpper().Equals("BLOCK NAME"))
                     {
                         ps.Name = val;
                     }
@@ -1216,11 +1216,11 @@ namespace IFCoutCommon
             // Only a SPECIALPART tag lets "BLOCK NAME" rename the element.
             if (tag.ToUpper().Equals("SPECIALPART"))
             {
-                bSP = true;
+                bSpecialPart = true;
             }
             else
             {
-                bSP = false;
+                bSpecialPart = false;
             }
 
             // The part's own identifier replaces the element's GlobalId only when it is non-blank.
@@ -1272,7 +1272,7 @@ namespace IFCoutCommon
                 SetAutoCADProp(ps, ipropNorm);
                 // SetAutoCADProp runs first, so LAYER, Color and Phase come before the part's own
                 // properties in the set.
-                AddAllProps(ipropNorm, tag, ps, bSP);
+                AddAllProps(ipropNorm, tag, ps, bSpecialPart);
                 
                 IfcRelDefinesByProperties prop1 = new IfcRelDefinesByProperties(ps, ipropNorm);
 
