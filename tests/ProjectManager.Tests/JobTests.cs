@@ -10,7 +10,8 @@ using Microsoft.Win32;
 using Xunit;
 
 /// <summary>
-/// The jobs of part 003 step 1, each through the loaded plant project's parts.
+/// The project manager's jobs on settings, project items, xrefs, pick lists and conflicts, each
+/// through the loaded plant project's parts.
 /// </summary>
 [Collection("plant")]
 public class JobTests

@@ -13,20 +13,20 @@ using Autodesk.ProcessPower.ProjectManager;
 using Xunit;
 
 /// <summary>
-/// Step 2 of part 003 (audit, autogen, drawing membership and hints, adding and removing drawings),
-/// each test on a new plant project "S2" (parts PnId, Piping, Misc) made current.
+/// Drawings in a project (audit, autogen, drawing membership and hints, adding and removing drawings),
+/// each test on a new plant project "Drawings" (parts PnId, Piping, Misc) made current.
 /// </summary>
-public class Step2Tests : IDisposable
+public class DrawingTests : IDisposable
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "s2" + Guid.NewGuid().ToString("N"));
+    readonly string dir = Path.Combine(Path.GetTempPath(), "dwg" + Guid.NewGuid().ToString("N"));
     readonly PlantProject previous = PlantApplication.CurrentProject;
     readonly PlantProject plant;
     readonly Project pnid, piping;
 
-    public Step2Tests()
+    public DrawingTests()
     {
         string file = Path.Combine(dir, "Project.xml");
-        PlantProject.CreateProject(file, "S2", "PnId", "Piping", "Misc");
+        PlantProject.CreateProject(file, "Drawings", "PnId", "Piping", "Misc");
         plant = PlantProject.LoadProject(file);
         PlantApplication.CurrentProject = plant;
         pnid = plant.ProjectPart("PnId");
