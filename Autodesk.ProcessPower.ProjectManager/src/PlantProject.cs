@@ -126,7 +126,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 
         private Project AddPart(string partName)
         {
-            Project part = string.Equals(partName, "Misc", StringComparison.OrdinalIgnoreCase) ? new MiscProject() : (Project)new PlantPartProject();
+            Project part = string.Equals(partName, "Misc", StringComparison.OrdinalIgnoreCase) ? new MiscProject() : new PlantPartProject();
             part.m_OwnerPlantProject = this;
             m_parts.Add(part);
             m_partNames.Add(partName);
@@ -148,7 +148,7 @@ namespace Autodesk.ProcessPower.ProjectManager
     {
         public override string ProjectFileItemType
         {
-            get { return "MISC"; }
+            get { return PnPProjectItem.MISCTYPE; }
         }
     }
 }

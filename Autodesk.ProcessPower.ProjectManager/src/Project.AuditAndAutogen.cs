@@ -631,13 +631,13 @@ public abstract partial class Project : System.Xml.XmlDocument
         KeyValuePair<string, string>[] extendedProps =
         {
             new("VALUE",         ""),
-            new("TYPE",          "PnPStringType"),
+            new(CL_TYPE,         "PnPStringType"),
             new(PnPDatabase.DisplayNameAttribute, "ACQUISITIONCOLUMN"),
             new("ISREADONLY",    "true"),
             new("ISHIDDEN",      "true"),
             new("ISREMOVABLE",   "false"),
             new("ISNEWCREATION", "true"),
-            new("DESCRIPTION",   "System property which can not be removed"),
+            new(PROPDESCRIPTIONATTRIBUTE, "System property which can not be removed"),
         };
         var result = CompressAuditError.eOk;
         PnPDatabase pnp = DataLinksManager.GetPnPDatabase();
@@ -748,7 +748,7 @@ public abstract partial class Project : System.Xml.XmlDocument
         if (!pnp.Tables.Contains(Project.DWGAUTOGENTABLENAME))
         {
             PnPTable pnpAutoGen = new(Project.DWGAUTOGENTABLENAME, pnpBase, false);
-            PnPColumn drawingIdColumn = new("PnPDrawingGuid", typeof(string), 255);
+            PnPColumn drawingIdColumn = new(Project.DWGGUIDPROP, typeof(string), 255);
             _ = pnpAutoGen.Columns.Add(drawingIdColumn);
             PnPColumn nameColumn = new("Name", typeof(string), 255);
             _ = pnpAutoGen.Columns.Add(nameColumn);
@@ -766,7 +766,7 @@ public abstract partial class Project : System.Xml.XmlDocument
             // idx
             System.Collections.Specialized.StringCollection columns = new()
             {
-                "PnPDrawingGuid"
+                Project.DWGGUIDPROP
             };
             PnPTableIndex idxGuids = new(Project.DWGAUTOGENPROPIDXNAME,
                 Project.DWGAUTOGENTABLENAME, columns);
@@ -902,7 +902,7 @@ public abstract partial class Project : System.Xml.XmlDocument
         var guid = Project.PROJECTDWGGUID;
         try
         {
-            guid = (string)row["PnPDrawingGuid"];
+            guid = (string)row[Project.DWGGUIDPROP];
         }
         catch
         {

@@ -243,7 +243,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                     AttributeConflict attrConflict = new AttributeConflict();
                     attrConflict.IsExpression = true;
                     attrConflict.Type = ConflictType.Modify;
-                    attrConflict.Name = "TYPE";
+                    attrConflict.Name = CL_TYPE;
                     attrConflict.BaseConflict = mdConflict;
                     attrConflict.Category = ConflictCategory.Table;
                     attrConflict.NewValue = col.Expression;

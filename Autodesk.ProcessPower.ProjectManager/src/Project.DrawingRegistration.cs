@@ -265,7 +265,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             foreach (XmlNode node in DocumentElement.SelectNodes("DrawingAutogenItem"))
             {
                 PnPRow row = table.NewRow();
-                row["PnPDrawingGuid"] = PROJECTDWGGUID;
+                row[DWGGUIDPROP] = PROJECTDWGGUID;
                 AutogenPropertyToRow(XmlNodeToAutogenProperty(node), row);
                 table.Rows.Add(row);
                 added.AddLast(row.RowId);
@@ -289,7 +289,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             PnPTable table = CacheDatabase.Tables[DWGAUTOGENTABLENAME];
             if (table == null)
                 return null;
-            return Array.FindAll(table.Select(), row => !row.IsNull("PnPDrawingGuid") && String.Compare(Convert.ToString(row["PnPDrawingGuid"]), dwgGuid, StringComparison.OrdinalIgnoreCase) == 0);
+            return Array.FindAll(table.Select(), row => !row.IsNull(DWGGUIDPROP) && String.Compare(Convert.ToString(row[DWGGUIDPROP]), dwgGuid, StringComparison.OrdinalIgnoreCase) == 0);
         }
     }
 }

@@ -522,7 +522,7 @@ public abstract partial class Project : XmlDocument
         {
             // Misc projects keep their files under the "MISC" entry type, so the type searched
             // depends on the project kind.
-            foreach (var pnpDwg in GetProjectItemsByType(this is MiscProject ? "MISC" : "DWG"))
+            foreach (var pnpDwg in GetProjectItemsByType(this is MiscProject ? PnPProjectItem.MISCTYPE : PnPProjectItem.DWGTYPE))
             {
                 var projFile = pnpDwg as PnPProjectFile;
                 if (projFile != null &&
@@ -669,7 +669,7 @@ public abstract partial class Project : XmlDocument
         var lastdrawings = new List<PnPProjectDrawing>();
         try
         {
-            foreach (var pitem in GetProjectItemsByType("DWG"))
+            foreach (var pitem in GetProjectItemsByType(PnPProjectItem.DWGTYPE))
             {
                 var pdwg = pitem as PnPProjectDrawing;
                 if (pdwg != null)
@@ -935,7 +935,6 @@ public abstract partial class Project : XmlDocument
     /// </summary>
     public string ComposeDwgName(PnPProjectDrawing pnpDwg)
     {
-        var justname = Path.GetFileNameWithoutExtension(pnpDwg.ResolvedFilePath);
-        return justname;
+        return Path.GetFileNameWithoutExtension(pnpDwg.ResolvedFilePath);
     }
 }

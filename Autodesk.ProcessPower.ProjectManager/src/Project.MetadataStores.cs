@@ -163,11 +163,11 @@ namespace Autodesk.ProcessPower.ProjectManager
         {
             CreateAutoGenPropertiesTable();
             PnPTable table = GetMetadataTable(DWGAUTOGENTABLENAME);
-            PnPRow row = (SelectAutogenRows(PROJECTDWGGUID) as PnPRow[])?.FirstOrDefault(r => string.Equals(r["Name"] as string, prop.Key, StringComparison.OrdinalIgnoreCase));
+            PnPRow row = SelectAutogenRows(PROJECTDWGGUID)?.FirstOrDefault(r => string.Equals(r["Name"] as string, prop.Key, StringComparison.OrdinalIgnoreCase));
             if (row == null)
             {
                 row = table.NewRow();
-                row["PnPDrawingGuid"] = PROJECTDWGGUID;
+                row[DWGGUIDPROP] = PROJECTDWGGUID;
                 table.Rows.Add(row);
             }
             AutogenPropertyToRow(prop, row);

@@ -696,26 +696,26 @@ namespace Autodesk.ProcessPower.ProjectManager
                 return null;
             try
             {
-                object oType = row["PnPType"];
-                string sType = "DWG";
+                object oType = row[DWGENTRYTYPE];
+                string sType = PnPProjectItem.DWGTYPE;
                 PnPProjectItem item = null;
                 // A DBNull PnPType is treated as a drawing.
                 if (Convert.IsDBNull(oType) == false)
                     sType = Convert.ToString(oType);
                 // Type names match case-sensitively. Any type other than these four gives null.
-                if (String.Compare(sType, "DWG", StringComparison.Ordinal) == 0)
+                if (String.Compare(sType, PnPProjectItem.DWGTYPE, StringComparison.Ordinal) == 0)
                 {                   
                     item = new PnPProjectDrawing(this, row);
                 }
-                else if (String.Compare(sType, "FOLDER", StringComparison.Ordinal) == 0)
+                else if (String.Compare(sType, PnPProjectItem.FOLDERTYPE, StringComparison.Ordinal) == 0)
                 {
                     item = new PnPProjectFolder(this, row);
                 }
-                else if (String.Compare(sType, "MISC", StringComparison.Ordinal) == 0)
+                else if (String.Compare(sType, PnPProjectItem.MISCTYPE, StringComparison.Ordinal) == 0)
                 {
                     item = new PnPProjectMiscItem(this, row);
                 }
-                else if (String.Compare(sType, "SPEC", StringComparison.Ordinal) == 0)
+                else if (String.Compare(sType, PnPProjectItem.SPECTYPE, StringComparison.Ordinal) == 0)
                 {
                     item = new PnPProjectSpecItem(this, row);
                 }
@@ -903,7 +903,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         {
             try
             {
-                List<PnPProjectItem> folderItems = GetProjectItemsByType("FOLDER");
+                List<PnPProjectItem> folderItems = GetProjectItemsByType(PnPProjectItem.FOLDERTYPE);
                 // Same two-pass order as FindProjectFileByPath: relative folder paths first, then
                 // local resolved paths, both ignoring case.
                 foreach (PnPProjectItem fit in folderItems)
@@ -938,7 +938,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         public virtual string ProjectFileItemType
         {
             // Subclasses override this to change which item type ProjectFiles collects.
-            get { return "DWG"; }
+            get { return PnPProjectItem.DWGTYPE; }
         }
 
         #region Select Related Projects functions
