@@ -260,9 +260,9 @@ namespace Autodesk.ProcessPower.ProjectManager
             attrConflict2.Name = mdConflict.AttributeName;
             attrConflict2.BaseConflict = mdConflict;
             attrConflict2.Category = ConflictCategory.Table;
-            // Starts as true, so an added or removed attribute is dropped unless the value test
+            // Starts as true, so an added or removed attribute is kept unless the value test
             // below clears the flag; modified attributes never clear it in this switch.
-            bool bIgnoreColumn = true;
+            bool bKeepAttribute = true;
 
           switch (mdConflict.Type)
           {
@@ -275,7 +275,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                 // An added attribute is recorded only when it carries a value that matters:
                 // non-empty and not the default "false" of ISREADONLY, ISHIDDEN,
                 // isHiddenInAreaView, isNewCreation or ISGEOMETRY, nor "true" for ISREMOVABLE. For
-                // example ISHIDDEN added as "false" leaves bIgnoreColumn true and the attribute
+                // example ISHIDDEN added as "false" clears bKeepAttribute and the attribute
                 // conflict is dropped, while ISHIDDEN added as "True" is kept.
                 if (string.IsNullOrEmpty(attrConflict2.NewValue) ||
                     ((string.Compare(attrConflict2.NewValue, "false", StringComparison.OrdinalIgnoreCase) == 0 &&
@@ -292,7 +292,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                   //
                   if (tmpPnPTbl.Columns.Contains(mdConflict.ColumnName))
                   {
-                    bIgnoreColumn = false;
+                    bKeepAttribute = false;
                   }
                 }
               }
@@ -323,7 +323,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                   //
                   if (sourcePnPTbl.Columns.Contains(mdConflict.ColumnName))
                   {
-                    bIgnoreColumn = false;
+                    bKeepAttribute = false;
                   }
                 }
               }
@@ -342,13 +342,13 @@ namespace Autodesk.ProcessPower.ProjectManager
               attrConflict2.Type = ConflictType.Modify;
               break;
             default:
-              bIgnoreColumn = false;
+              bKeepAttribute = false;
               break;
             }
-            // Despite its name, a true flag means the attribute conflict is dropped and a false
-            // one means it is kept. Every path that leaves the flag true, including an exception
-            // thrown while the value is read, drops the attribute.
-            if (bIgnoreColumn)
+            // A true flag means the attribute conflict is kept and a false one means it is
+            // dropped. Every path that leaves the flag true, including an exception thrown while
+            // the value is read, keeps the attribute.
+            if (bKeepAttribute)
             {
               colConflict.AttributeConflicts.Add(attrConflict2);
             }
