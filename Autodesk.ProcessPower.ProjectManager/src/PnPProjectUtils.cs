@@ -1447,7 +1447,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             if (db != null)
             {
                 // The GUID and part type are read before a side database is disposed below.
-                string dwggui = db.FingerprintGuid;
+                string dwgGuid = db.FingerprintGuid;
                 string projPartType = PnPProjectUtils.GetDatabaseProjectPartType(db);
 
                 if (!isOpen)
@@ -1461,9 +1461,9 @@ namespace Autodesk.ProcessPower.ProjectManager
                     return false;
                 }
 
-                if (!string.IsNullOrEmpty(dwggui))
+                if (!string.IsNullOrEmpty(dwgGuid))
                 {
-                    bRemoved = prj.RemovePnPDrawingFile(dwggui);
+                    bRemoved = prj.RemovePnPDrawingFile(dwgGuid);
                     if (bRemoved)
                     {
                         // The project write time is touched only when something was actually

@@ -445,19 +445,19 @@ public abstract partial class Project : XmlDocument
     /// True for any string the Guid constructor accepts. It is used only to choose between lookup
     /// by id and lookup by file name.
     /// </summary>
-    private bool IsGuid(string bStr)
+    private bool IsGuid(string text)
     {
-        var flag = true;
+        var isGuid = true;
         try
         {
-            var g = new Guid(bStr);
+            var g = new Guid(text);
         }
         catch
         {
-            flag = false;
+            isGuid = false;
         }
 
-        return flag;
+        return isGuid;
     }
 
     public PnPProjectDrawing GetDwgFile(string guid)
