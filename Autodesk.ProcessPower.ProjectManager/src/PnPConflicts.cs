@@ -167,7 +167,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                     case ConflictCategory.Picklist:
                         // look for grand child conflicts
                         if (ChildConflicts != null) {
-                            // HashSet uses reference equality here, since the shown code has no
+                            // HashSet uses reference equality here, since Conflict has no
                             // Equals override, so only the same instance counts as a duplicate.
                             HashSet<Conflict> cset = new HashSet<Conflict>();
 
