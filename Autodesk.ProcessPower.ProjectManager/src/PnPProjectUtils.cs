@@ -1290,18 +1290,18 @@ namespace Autodesk.ProcessPower.ProjectManager
 
                 System.Text.Encoding encoding = System.Text.Encoding.UTF8; // default encoding
                 // help explicitly retaining the encoding data 
-                XmlDeclaration xmldecl2 = null;
+                XmlDeclaration xmldecl = null;
                 // The encoding is taken from the owner document's declaration when it is the first
                 // child. An unknown encoding name keeps UTF-8.
                 if (elem.OwnerDocument != null)
-                    xmldecl2 = elem.OwnerDocument.FirstChild as
+                    xmldecl = elem.OwnerDocument.FirstChild as
                         XmlDeclaration;
 
-                if (xmldecl2 != null)
+                if (xmldecl != null)
                 {
                     try
                     {
-                        encoding = System.Text.Encoding.GetEncoding(xmldecl2.Encoding);
+                        encoding = System.Text.Encoding.GetEncoding(xmldecl.Encoding);
                     }
                     catch { }
                 }

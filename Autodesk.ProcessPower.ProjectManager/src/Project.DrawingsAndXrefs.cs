@@ -808,11 +808,11 @@ public abstract partial class Project : XmlDocument
                         return false;
                     }
 
-                    var proText = GetResolvedWorkspaceFilePath(pnpdwgByGuid, false);
+                    var projectPath = GetResolvedWorkspaceFilePath(pnpdwgByGuid, false);
 
                     // An enlisted database whose path does not match the project's record is
                     // unenlisted from data links. It is then reported as in sync.
-                    if (string.Compare(sDwgName, proText, StringComparison.OrdinalIgnoreCase) != 0)
+                    if (string.Compare(sDwgName, projectPath, StringComparison.OrdinalIgnoreCase) != 0)
                     {
                         if (DataLinksManager.GetDrawingId(pnpDb) > 0)
                         {
