@@ -100,7 +100,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             XmlElement root = plant.CreateElement("Project");
             plant.AppendChild(root);
             root.AppendChild(plant.CreateElement("ProjectName")).InnerText = name;
-            XmlNode parts = root.AppendChild(plant.CreateElement("ProjectParts"));
+            root.AppendChild(plant.CreateElement("ProjectParts"));
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
             plant.Save(fileName);
             plant.LoadContentXml(fileName);

@@ -450,7 +450,7 @@ public abstract partial class Project : XmlDocument
         var isGuid = true;
         try
         {
-            var g = new Guid(text);
+            _ = new Guid(text);
         }
         catch
         {

@@ -405,7 +405,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             get
             {
                 bool fConvert;
-                float tResult, prefZoom;
+                float prefZoom;
 
                 // Any registry failure is swallowed, and the getter falls back to 0.6.
                 try
