@@ -88,8 +88,8 @@ namespace Autodesk.ProcessPower.ProjectManager
 
         private string Resolve(string file)
         {
-            foreach (KeyValuePair<string, string> var in m_project.GetProjectVariables(null))
-                file = file.Replace("$(" + var.Key + ")", var.Value);
+            foreach (KeyValuePair<string, string> variable in m_project.GetProjectVariables(null))
+                file = file.Replace("$(" + variable.Key + ")", variable.Value);
             return Path.Combine(m_project.ImportExportSettingsDirectory, file);
         }
     }

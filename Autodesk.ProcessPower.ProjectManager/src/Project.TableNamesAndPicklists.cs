@@ -193,7 +193,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                         readPlInstRowId = Convert.ToInt32(row[PnPDatabase.PnPID]);
 
                         string readPlName = string.Empty;
-                        string readPlPickListValue = string.Empty;
+                        string readPlType = string.Empty;
 
                         string readPlDescr = string.Empty;
 
@@ -223,16 +223,16 @@ namespace Autodesk.ProcessPower.ProjectManager
                                 readPlShared = (bool)(row[PICKLIST_ISSHARED_COLUMN]);
                             }
 
-                            readPlPickListValue = PicklistRegular;
+                            readPlType = PicklistRegular;
                             
                             if (!row.IsNull(PICKLISTTYPECOLUMN))
                             {
-                                readPlPickListValue = (string)(row[PICKLISTTYPECOLUMN]);
+                                readPlType = (string)(row[PICKLISTTYPECOLUMN]);
                             }
                             // A missing or empty type is treated as a regular picklist.
-                            if (string.IsNullOrEmpty(readPlPickListValue))
+                            if (string.IsNullOrEmpty(readPlType))
                             {
-                                readPlPickListValue = PicklistRegular;
+                                readPlType = PicklistRegular;
                             }
 
                             // A localized name from the string table replaces the display name
@@ -240,7 +240,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                             if (reader.FindLocalizedString(picklistNameTableType, readPlName, ref readPlDescr))
                                 sReadPlDisplayName = readPlDescr;
 
-                            PicklistProvider currentPicklistProvider = PicklistProvidersManager.Find(readPlPickListValue);
+                            PicklistProvider currentPicklistProvider = PicklistProvidersManager.Find(readPlType);
                             PnPPicklist newPickList = null;
                             if (currentPicklistProvider != null){
                                 bool bReadInstReadOnly = false;
@@ -248,7 +248,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                                 {
                                     bReadInstReadOnly = (bool)(row[PICKLIST_ISREADONLY_COLUMN]);
                                 }
-                                newPickList = currentPicklistProvider.CreateInstance(readPlPickListValue, readPlName, 
+                                newPickList = currentPicklistProvider.CreateInstance(readPlType, readPlName, 
                                     sReadPlDisplayName, bReadInstReadOnly, readPlInstRowId);
                             }
 
@@ -269,7 +269,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                         // From here `picklist` is the current picklist, whether it was just
                         // created or carried over from the previous row.
                         readPlName = picklist.Name;
-                        readPlPickListValue = picklist.Type;
+                        readPlType = picklist.Type;
                         string readPlPicklistValue = string.Empty;
 
                         if (!row.IsNull(PICKLISTVALUECOLUMN))
@@ -299,12 +299,11 @@ namespace Autodesk.ProcessPower.ProjectManager
                                 readPlPicklistValue = readPlDescr;
                             }
 
-                            if (readPlPickListValue == PicklistRegular) {
-                                var t = picklist.Add(readPlPicklistValue, readPlValueDescr, true);
-                                var value = Convert.ToInt32(row[pickListIDCol]);
-                                t.RowId = value;
+                            if (readPlType == PicklistRegular) {
+                                var item = picklist.Add(readPlPicklistValue, readPlValueDescr, true);
+                                item.RowId = Convert.ToInt32(row[pickListIDCol]);
                             }
-                            else if (readPlPickListValue == PicklistSymbol) {
+                            else if (readPlType == PicklistSymbol) {
                                 // For a symbol picklist, the item's second argument is the
                                 // graphical style taken from the matching case of the switch rule
                                 // named after the picklist. The stored description is applied
@@ -326,10 +325,10 @@ namespace Autodesk.ProcessPower.ProjectManager
                                     continue; // don't add pick list item
                                 }
 
-                                PnPPicklistItem t = picklist.Add(readPlPicklistValue, switchType, true);
-                                t.RowId = Convert.ToInt32(row[pickListIDCol]);
+                                PnPPicklistItem item = picklist.Add(readPlPicklistValue, switchType, true);
+                                item.RowId = Convert.ToInt32(row[pickListIDCol]);
 
-                                t.SetDescriptionLocal(readPlValueDescr);
+                                item.SetDescriptionLocal(readPlValueDescr);
                             }
                         }
                     }
