@@ -100,7 +100,7 @@ public abstract partial class Project : System.Xml.XmlDocument
             m_auditTagRegistry = String.Empty;
             m_auditDrawingName = String.Empty;
             m_auditRowCount = 0;
-            PnPRowIdArray acppIdsToDelete = new();
+            PnPRowIdArray memoryDrawingIds = new();
             foreach (var drawing in drawings)
             {
                 if (cancelled)
@@ -125,10 +125,10 @@ public abstract partial class Project : System.Xml.XmlDocument
                     continue;
                 }
 
-                var isKnown = false;
+                var enlistedForAudit = false;
                 var cdwId = DataLinksManager.GetDrawingId(dwg);
-                // A drawing without an id is enlisted only for this audit. isKnown marks it so
-                // that it is unenlisted again after the audit. An enlist failure leaves cdwId at
+                // A drawing without an id is enlisted only for this audit. enlistedForAudit marks it
+                // so that it is unenlisted again after the audit. An enlist failure leaves cdwId at
                 // zero or below, and the drawing is then reported as not consistent.
                 if (cdwId <= 0)
                 {
@@ -136,7 +136,7 @@ public abstract partial class Project : System.Xml.XmlDocument
                     {
                         DataLinksManager.EnlistDrawing(dwg);
                         cdwId = DataLinksManager.GetDrawingId(dwg);
-                        isKnown = true;
+                        enlistedForAudit = true;
                     }
                     catch (Exception)
                     {
@@ -158,7 +158,7 @@ public abstract partial class Project : System.Xml.XmlDocument
                     {
                         // Ids collected here mark drawings that are open in memory; the tag phase
                         // skips releasing their rows.
-                        _ = acppIdsToDelete.AddLast(cdwId);
+                        _ = memoryDrawingIds.AddLast(cdwId);
                     }
                 }
                 else
@@ -251,7 +251,7 @@ public abstract partial class Project : System.Xml.XmlDocument
                     }
                 }
 
-                if (isKnown)
+                if (enlistedForAudit)
                 {
                     try
                     {
@@ -489,7 +489,7 @@ public abstract partial class Project : System.Xml.XmlDocument
 
                 // Rows of drawings held in memory are not released, because their rows remain in
                 // use.
-                var isWriteable = !acppIdsToDelete.Contains(cdwId);
+                var isWriteable = !memoryDrawingIds.Contains(cdwId);
                 PnPRowIdArray clRegistryIdsToClean = new();
                 PnPRowIdArray clTagsToRelease = new();
                 var wcRegistry = DataLinksManager.GetTagEnlistedColumns(acqRegistry);
