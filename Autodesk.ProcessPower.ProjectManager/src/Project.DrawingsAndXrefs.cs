@@ -30,7 +30,7 @@ public abstract partial class Project : XmlDocument
             // Block table scan
             try
             {
-                foreach (ObjectId objId in (SymbolTable)openCloseTransaction.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable)
+                foreach (ObjectId objId in openCloseTransaction.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable)
                 {
                     try
                     {
