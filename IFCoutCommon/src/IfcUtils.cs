@@ -939,58 +939,58 @@ namespace IFCoutCommon
             {
                 if (plnt.PnPClassName.Equals("Insulation"))
                 {
-                    var IfcBA = new IfcDiscreteAccessory(_storey, null, _rep)
+                    var element = new IfcDiscreteAccessory(_storey, null, _rep)
                     {
                         Name = "Pipe Insulation",
                         PredefinedType = GeometryGym.Ifc.IfcDiscreteAccessoryTypeEnum.INSULATOR
                     };
-                    _containment.RelatedElements.Add(IfcBA);
-                    SetProperties(IfcBA, "Pipe Insulation", false);
+                    _containment.RelatedElements.Add(element);
+                    SetProperties(element, "Pipe Insulation", false);
                 }
                 else
                 {
-                    var IfcBA = new IfcPipeSegment(_storey, null, _rep, null)
+                    var element = new IfcPipeSegment(_storey, null, _rep, null)
                     {
                         Name = "Pipe",
                         PredefinedType = GeometryGym.Ifc.IfcPipeSegmentTypeEnum.FLEXIBLESEGMENT
                     };
-                    _containment.RelatedElements.Add(IfcBA);
-                    SetProperties(IfcBA, "Pipe", false);
+                    _containment.RelatedElements.Add(element);
+                    SetProperties(element, "Pipe", false);
                 }
                 return true;
             }
             else if ( plnt.PnPClassName.Equals("Insulation", StringComparison.CurrentCultureIgnoreCase))
             {
-                var IfcBA = new IfcDiscreteAccessory(_storey, null, _rep)
+                var element = new IfcDiscreteAccessory(_storey, null, _rep)
                 {
                     Name = plnt.ExtendedType + " Insulation",
                     PredefinedType = GeometryGym.Ifc.IfcDiscreteAccessoryTypeEnum.INSULATOR
                 };
-                _containment.RelatedElements.Add(IfcBA);
-                SetProperties(IfcBA, plnt.ExtendedType + " Insulation", false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, plnt.ExtendedType + " Insulation", false);
                 return true;
             }
             else if (plnt.PnPClassName.Equals("Valve", StringComparison.CurrentCultureIgnoreCase) )
                 
                 {
-                var IfcBA = new IfcValve(_storey, null, _rep, null)
+                var element = new IfcValve(_storey, null, _rep, null)
                 {
                     Name = plnt.PnPClassName,
                     PredefinedType = GeometryGym.Ifc.IfcValveTypeEnum.CHECK
                 };
-                _containment.RelatedElements.Add(IfcBA);
-                SetProperties(IfcBA, plnt.PnPClassName, false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, plnt.PnPClassName, false);
                 return true;
             }
             else if (plnt.PnPClassName.Equals("Furnace", StringComparison.CurrentCultureIgnoreCase))
             {
-                var IfcF = new IfcBoiler(_storey, null, _rep, null)
+                var element = new IfcBoiler(_storey, null, _rep, null)
                 {
                     Name = plnt.PnPClassName,
                     PredefinedType = GeometryGym.Ifc.IfcBoilerTypeEnum.STEAM
                 };
-                _containment.RelatedElements.Add(IfcF);
-                SetProperties(IfcF, plnt.PnPClassName, false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, plnt.PnPClassName, false);
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dStructureMember", StringComparison.CurrentCultureIgnoreCase)  )
@@ -999,171 +999,171 @@ namespace IFCoutCommon
                 // structure member becomes a beam.
                 if (plnt.ExtendedType.Equals("COLUMN"))
                 {
-                    var IfcBA = new IfcColumn(_storey, null, _rep)
+                    var element = new IfcColumn(_storey, null, _rep)
                     {
                         Name = plnt.PnPClassName,
                         PredefinedType = IfcColumnTypeEnum.COLUMN
                     };
-                    _containment.RelatedElements.Add(IfcBA);
-                    SetProperties(IfcBA, "Column", false);
+                    _containment.RelatedElements.Add(element);
+                    SetProperties(element, "Column", false);
                 }
                 else
                 {
-                    var IfcBA = new IfcBeam(_storey, null, _rep)
+                    var element = new IfcBeam(_storey, null, _rep)
                     {
                         Name = plnt.PnPClassName,
                         PredefinedType = IfcBeamTypeEnum.BEAM
                     };
-                    _containment.RelatedElements.Add(IfcBA);
-                    SetProperties(IfcBA, "Beam", false);
+                    _containment.RelatedElements.Add(element);
+                    SetProperties(element, "Beam", false);
                 }
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dConnector", StringComparison.CurrentCultureIgnoreCase)) 
             {
                 
-                    var IfcBA = new IfcPipeFitting(_storey, null, _rep, null)
+                    var element = new IfcPipeFitting(_storey, null, _rep, null)
                     {
                         Name = plnt.PnPClassName,
                         PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.CONNECTOR
                     };
-                    _containment.RelatedElements.Add(IfcBA);
-                    SetProperties(IfcBA, "Connector", false);
+                    _containment.RelatedElements.Add(element);
+                    SetProperties(element, "Connector", false);
 
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dSupport", StringComparison.CurrentCultureIgnoreCase) || StructuralName.Equals("Support", StringComparison.CurrentCultureIgnoreCase))
             {
-                var IfcF = new IfcMember(_storey, null, _rep)
+                var element = new IfcMember(_storey, null, _rep)
                 {
                     Name = plnt.PnPClassName,
                     PredefinedType = GeometryGym.Ifc.IfcMemberTypeEnum.STRINGER
                 };
-                _containment.RelatedElements.Add(IfcF);
-                SetProperties(IfcF, "Pipe Support", false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, "Pipe Support", false);
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dStructureRailing", StringComparison.CurrentCultureIgnoreCase))
             {
-                var IfcF = new IfcRailing(_storey, null, _rep)
+                var element = new IfcRailing(_storey, null, _rep)
                 {
                     Name = plnt.PnPClassName,
                     PredefinedType = IfcRailingTypeEnum.HANDRAIL
                 };
-                _containment.RelatedElements.Add(IfcF);
-                SetProperties(IfcF, "Structure Railing", false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, "Structure Railing", false);
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dStructureGrating", StringComparison.CurrentCultureIgnoreCase))
             {
-                var IfcF = new IfcSlab(_storey, null, _rep)
+                var element = new IfcSlab(_storey, null, _rep)
                 {
                     Name = plnt.PnPClassName,
                     PredefinedType = GeometryGym.Ifc.IfcSlabTypeEnum.FLOOR
                 };
-                _containment.RelatedElements.Add(IfcF);
-                SetProperties(IfcF, "Structure Grating", false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, "Structure Grating", false);
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dStructureStair", StringComparison.CurrentCultureIgnoreCase))
             {
-                var IfcF = new IfcStair(_storey, null, _rep)
+                var element = new IfcStair(_storey, null, _rep)
                 {
                     Name = plnt.PnPClassName,
                     PredefinedType = IfcStairTypeEnum.STRAIGHT_RUN_STAIR
                 };
-                _containment.RelatedElements.Add(IfcF);
-                SetProperties(IfcF, "Structure Stair", false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, "Structure Stair", false);
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dStructureLadder", StringComparison.CurrentCultureIgnoreCase))
             {
-                var IfcF = new IfcStair(_storey, null, _rep)
+                var element = new IfcStair(_storey, null, _rep)
                 {
                     Name = plnt.PnPClassName,
                     PredefinedType = IfcStairTypeEnum.LADDER
                 };
-                _containment.RelatedElements.Add(IfcF);
-                SetProperties(IfcF, plnt.PnPClassName, false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, plnt.PnPClassName, false);
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dStructurePlate", StringComparison.CurrentCultureIgnoreCase))
             {
-                var IfcF = new IfcPlate(_storey, null, _rep)
+                var element = new IfcPlate(_storey, null, _rep)
                 {
                     Name = plnt.PnPClassName,
                     PredefinedType = IfcPlateTypeEnum.WEB_PLATE
                 };
-                _containment.RelatedElements.Add(IfcF);
-                SetProperties(IfcF, "Structure Plate", false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, "Structure Plate", false);
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dStructureAnchorage", StringComparison.CurrentCultureIgnoreCase))
             {
-                var IfcF = new IfcFooting(_storey, null, _rep)
+                var element = new IfcFooting(_storey, null, _rep)
                 {
                     Name = plnt.PnPClassName,
                     PredefinedType = IfcFootingTypeEnum.CAISSON_FOUNDATION
                 };
-                _containment.RelatedElements.Add(IfcF);
-                SetProperties(IfcF, "Structure Anchorage", false);
+                _containment.RelatedElements.Add(element);
+                SetProperties(element, "Structure Anchorage", false);
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dPipeInlineAsset", StringComparison.CurrentCultureIgnoreCase))
             {
                 // The fitting is added to the containment before its type is chosen. Its name and
                 // properties are set only on the paths that reach the end of this branch.
-                var IfcF = new IfcPipeFitting(_storey, null, _rep, null); 
-                _containment.RelatedElements.Add(IfcF);
+                var element = new IfcPipeFitting(_storey, null, _rep, null); 
+                _containment.RelatedElements.Add(element);
                 if (plnt.PnPClassName.Equals("Elbow"))
                 {
-                    IfcF.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.BEND;
+                    element.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.BEND;
                 }
                 else if (plnt.PnPClassName.Equals("Reducer"))
                 {
-                    IfcF.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.TRANSITION;
+                    element.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.TRANSITION;
                 }
                 else if (plnt.PnPClassName.Contains("Flange") || plnt.PnPClassName.Equals("Tee") )
                 {
-                    IfcF.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.JUNCTION;
+                    element.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.JUNCTION;
                 }
                 else if (plnt.PnPClassName.Equals("Cap"))
                 {
-                    IfcF.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.OBSTRUCTION;
+                    element.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.OBSTRUCTION;
                 }
                 else if (plnt.PnPClassName.Equals("Olet")  || plnt.PnPClassName.Equals("Plug")  || plnt.PnPClassName.Equals("Nipple"))
                 {
-                    IfcF.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.JUNCTION;
+                    element.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.JUNCTION;
                 }else if (plnt.PnPClassName.Equals("Valve", StringComparison.CurrentCultureIgnoreCase))
 
                 {
-                    var IfcBA = new IfcValve(_storey, null, _rep, null)
+                    var valve = new IfcValve(_storey, null, _rep, null)
                     {
                         Name = plnt.PnPClassName,
                         PredefinedType = GeometryGym.Ifc.IfcValveTypeEnum.CHECK
                     };
-                    _containment.RelatedElements.Add(IfcBA);
-                    SetProperties(IfcBA, plnt.PnPClassName, false);
+                    _containment.RelatedElements.Add(valve);
+                    SetProperties(valve, plnt.PnPClassName, false);
                     return true;
                 }
                 else if (plnt.PnPClassName.Equals("ACPPCONNECTOR", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    var IfcCon = new IfcPipeFitting(_storey, null, _rep, null)
+                    var connector = new IfcPipeFitting(_storey, null, _rep, null)
                         {
                             Name = plnt.PnPClassName,
                             PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.CONNECTOR
                         };
-                        _containment.RelatedElements.Add(IfcCon);
-                        SetProperties(IfcCon, "Connector", false);
+                        _containment.RelatedElements.Add(connector);
+                        SetProperties(connector, "Connector", false);
                     
                     return true;
                 }
                 else
                 {
-                    IfcF.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.JUNCTION;
+                    element.PredefinedType = GeometryGym.Ifc.IfcPipeFittingTypeEnum.JUNCTION;
                 }
-                IfcF.Name = plnt.PnPClassName;
-              SetProperties(IfcF, plnt.PnPClassName, false);
+                element.Name = plnt.PnPClassName;
+              SetProperties(element, plnt.PnPClassName, false);
                 return true;
             }
             else if (StructuralName.Equals("AcPpDb3dEquipment", StringComparison.CurrentCultureIgnoreCase))
@@ -1273,14 +1273,14 @@ namespace IFCoutCommon
                 else
                 {
 
-                    var IfcFU = new IfcUnitaryEquipment(_storey, null, _rep, null)
+                    var element = new IfcUnitaryEquipment(_storey, null, _rep, null)
                     {
                         Name = plnt.PnPClassName,
                         PredefinedType = GeometryGym.Ifc.IfcUnitaryEquipmentTypeEnum.USERDEFINED
 
                     };
-                    _containment.RelatedElements.Add(IfcFU);
-                    SetProperties(IfcFU, plnt.PnPClassName, false);
+                    _containment.RelatedElements.Add(element);
+                    SetProperties(element, plnt.PnPClassName, false);
                 }
 
 
