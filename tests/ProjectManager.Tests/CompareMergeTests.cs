@@ -130,7 +130,7 @@ public class CompareMergeTests
         },
         ["Picklists"] = new Case
         {
-            // the value v is also an item: a changed v removes the target's item (Project.5:340)
+            // the value v is also an item: a changed v removes the target's item (ComparePicklists)
             Set = (p, n, v) =>
             {
                 PnPPicklist pl = p.Picklists.Add(n, v, false);
@@ -188,7 +188,7 @@ public class CompareMergeTests
 
         diffs.IgnoreDeleted = true;
         c.Compare(dst, src, diffs);
-        // file-name format removals do not look at the option (Project.5:942)
+        // file-name format removals do not look at the option (CompareFileFormats)
         Assert.Equal(name == "FileFormats" ? 1 : 0, c.Conflicts(diffs).Count());
     }
 
